@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using IXTEREN.Acesso.DAL;
 using IXTEREN.Acesso.DML;
-using IXTEREN.Acesso.DML.TiposAcesso;
+using static IXTEREN.Acesso.DML.TiposAcesso;
 using IXTEREN.Clientes;
 using IXTEREN.Padrao.Exceptions;
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using IXTEREN.Acesso.DAL;
 using IXTEREN.Acesso.DML;
-using IXTEREN.Acesso.DML.TiposAcesso;
+using static IXTEREN.Acesso.DML.TiposAcesso;
 
 namespace IXTEREN.Acesso.BLL
 {

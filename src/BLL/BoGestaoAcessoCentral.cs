@@ -3,7 +3,7 @@ using System.Linq;
 using System.Security;
 using IXTEREN.Acesso.DAL;
 using IXTEREN.Acesso.DML;
-using IXTEREN.Acesso.DML.TiposAcesso;
+using static IXTEREN.Acesso.DML.TiposAcesso;
 using IXTEREN.Util;
 using IXTEREN.Util.Helpers;
 

@@ -1,6 +1,6 @@
 using IXTEREN.Acesso.DAL;
 using IXTEREN.Acesso.DML;
-using IXTEREN.Acesso.DML.TiposAcesso;
+using static IXTEREN.Acesso.DML.TiposAcesso;
 using System.Collections.Generic;
 
 namespace IXTEREN.Acesso.BLL

@@ -1,5 +1,5 @@
 using IXTEREN.Acesso.DAL;
-using IXTEREN.Acesso.DML.TiposAcesso;
+using static IXTEREN.Acesso.DML.TiposAcesso;
 using IXTEREN.Acesso.Interfaces;
 
 namespace IXTEREN.Acesso.BLL

@@ -1,6 +1,6 @@
 using IXTEREN.Acesso.DAL.Dispatchers.ParametrosRotina;
 using IXTEREN.Acesso.DML.Interfaces;
-using IXTEREN.Acesso.DML.TiposAcesso;
+using static IXTEREN.Acesso.DML.TiposAcesso;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NLog;

@@ -1,7 +1,7 @@
 using IXTEREN.Acesso.DAL.Dispatchers.ParametrosRotina;
 using IXTEREN.Acesso.DML;
 using IXTEREN.Acesso.DML.Interfaces;
-using IXTEREN.Acesso.DML.TiposAcesso;
+using static IXTEREN.Acesso.DML.TiposAcesso;
 using System.Collections.Generic;
 
 namespace IXTEREN.Acesso.BLL

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Xml;
 using IXTEREN.Acesso.DAL;
 using IXTEREN.Acesso.DML;
-using IXTEREN.Acesso.DML.TiposAcesso;
+using static IXTEREN.Acesso.DML.TiposAcesso;
 using IXTEREN.Padrao.Interfaces;
 
 namespace IXTEREN.Acesso.BLL

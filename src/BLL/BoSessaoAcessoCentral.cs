@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using IXTEREN.Acesso.DAL;
-using IXTEREN.Acesso.DML.TiposAcesso;
+using static IXTEREN.Acesso.DML.TiposAcesso;
 using IXTEREN.Dados;
 using Newtonsoft.Json;
 using NLog;

@@ -26,7 +26,7 @@ using System.Threading.Tasks;
 using IXTEREN.Acesso.DAL;
 using IXTEREN.Acesso.DML;
 using IXTEREN.Token;
-using IXTEREN.Acesso.DML.TiposAcesso;
+using static IXTEREN.Acesso.DML.TiposAcesso;
 using IXTEREN.Token.Infraestrutura;
 
 namespace IXTEREN.Acesso.BLL

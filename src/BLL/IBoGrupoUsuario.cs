@@ -1,6 +1,6 @@
 using System.Data;
 using IXTEREN.Acesso.DML;
-using IXTEREN.Acesso.DML.TiposAcesso;
+using static IXTEREN.Acesso.DML.TiposAcesso;
 
 namespace IXTEREN.Acesso.BLL
 {

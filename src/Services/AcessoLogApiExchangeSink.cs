@@ -4,7 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using IXTEREN.Acesso.BLL;
 using IXTEREN.Acesso.DML;
-using IXTEREN.Acesso.DML.TiposAcesso;
+using static IXTEREN.Acesso.DML.TiposAcesso;
 using IXTEREN.Logs.Interfaces;
 
 namespace IXTEREN.Acesso.Services

@@ -1,4 +1,4 @@
-using IXTEREN.Acesso.DML.TiposAcesso;
+using static IXTEREN.Acesso.DML.TiposAcesso;
 
 namespace IXTEREN.Acesso.DML.Interfaces
 {

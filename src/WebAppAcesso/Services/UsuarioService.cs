@@ -2,7 +2,7 @@ using AutoMapper;
 using IXTEREN.Acesso.BLL;
 using IXTEREN.Acesso.DAL;
 using IXTEREN.Acesso.DML;
-using IXTEREN.Acesso.DML.TiposAcesso;
+using static IXTEREN.Acesso.DML.TiposAcesso;
 using IXTEREN.Acesso.Helpers;
 using IXTEREN.Acesso.Interfaces;
 using IXTEREN.Acesso.Modelos;
