@@ -28,6 +28,15 @@ namespace IXTEREN.Clientes
         ComissoesFgts = 17, ComissoesSaqueFGTS = ComissoesFgts
     }
 
+    /// <summary>The external APIs a product integrates with.</summary>
+    public enum IntegracaoAPI
+    {
+        Nenhuma = 0,
+        Averbadora = 1,
+        Bureau = 2,
+        Correspondente = 3
+    }
+
     public static class Sigla
     {
         public enum Clientes

@@ -91,6 +91,15 @@ namespace IXTEREN.Util
         public string UsuarioAlteracao { get; set; }
     }
 
+    public static class Caracter
+    {
+        /// <summary>The text left-padded with zeros to the length.</summary>
+        public static string StrZ(string valor, int tamanho)
+        {
+            return (valor ?? string.Empty).Trim().PadLeft(tamanho, '0');
+        }
+    }
+
     public static class Constantes
     {
         public const string CondicaoSim = "S";
@@ -222,6 +231,16 @@ namespace IXTEREN.Util.DAL
 
 namespace IXTEREN.Util.DML
 {
+    /// <summary>One parameter of a routine, as the maker's systems declare it.</summary>
+    public class ParametrosRotina
+    {
+        public string NomeRotina { get; set; }
+        public int Sequencial { get; set; }
+        public string NomeParametro { get; set; }
+        public string DescricaoParametro { get; set; }
+        public TiposSistema SistemaParametro { get; set; }
+    }
+
     /// <summary>The maker's systems.</summary>
     public enum TiposSistema
     {

@@ -50,7 +50,7 @@ namespace IXTEREN.Acesso.BLL
             var dispatcher = new DispatcherUsuario(_tipoAcessoProduto);
             Usuario usuario = dispatcher.ConsultarUsuario_Codigo(pCodigoUsuario);
 
-            if (usuario.GruposUsuario?.Count > 0)
+            if (usuario?.GruposUsuario?.Count > 0)
             {
                 usuario.Auditoria = usuario.GruposUsuario.Exists(x => x.Auditoria);
             }
@@ -197,7 +197,7 @@ namespace IXTEREN.Acesso.BLL
             return retorno;
         }
 
-        public async Task<(bool, string)> EnviarEmailInclusaoUsuario(string nomeUsuario, DateTime dataNascimento, string login, string cpf, string email, string pBaseUrl, string pCallbackUrl, string pTemplatePath, string pImageUrl)
+        public async Task<(bool Enviado, string Mensagem)> EnviarEmailInclusaoUsuario(string nomeUsuario, DateTime dataNascimento, string login, string cpf, string email, string pBaseUrl, string pCallbackUrl, string pTemplatePath, string pImageUrl)
         {
             string token = GerarTokenEsqueciMinhaSenha(dataNascimento, login, cpf, email);
             var baseUrl = pBaseUrl.TrimEnd('/');
@@ -495,7 +495,7 @@ namespace IXTEREN.Acesso.BLL
             }
 
             var boParametrosEmail = new BoParametrosEmail(_tipoAcessoProduto);
-            var settings = boParametrosEmail.Consultar(descriptografarSenha: true);
+            var settings = boParametrosEmail.Consultar(pDescriptografarSenha: true);
 
             if (!ValidarParametros(settings, out mensagemErro))
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using IXTEREN.Acesso.DML;
-using IXTEREN.Persistencia.Bancos.JD;
 
 namespace IXTEREN.Acesso.DAL
 {

@@ -1,5 +1,4 @@
 using IXTEREN.Acesso.DML;
-using IXTEREN.Persistencia.Bancos.JD;
 using System;
 using System.Data;
 

@@ -9,7 +9,6 @@ using IXTEREN.Padrao.Interfaces;
 using IXTEREN.Padrao.Modelos;
 using IXTEREN.Token;
 using IXTEREN.Util;
-using IXTEREN.Util.ExtensionMethods;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using IXTEREN.Acesso.DML;

@@ -3,7 +3,6 @@ using IXTEREN.Acesso.BLL;
 using IXTEREN.Acesso.Interfaces;
 using IXTEREN.Acesso.Services;
 using IXTEREN.Padrao.Interfaces;
-using IXTEREN.Util.ExtensionMethods;
 using Microsoft.Extensions.Options;
 
 namespace IXTEREN.Acesso.Services;
@@ -16,7 +15,7 @@ public interface IMultiFactorAuthService
 {
     bool IsMFAFeatureEnabled();
 
-    IXTEREN.Acesso.DML.SetupModel Setup(string userEmail);
+    IXTEREN.Acesso.DML.SetupResponse Setup(string userEmail);
 
-    bool ValidateToken(IXTEREN.Acesso.DML.ValidateModel request);
+    bool ValidateToken(IXTEREN.Acesso.DML.ValidateRequest request);
 }

@@ -31,7 +31,7 @@ namespace IXTEREN.Acesso.Services
             return usuario.AutenticaMFA;
         }
 
-        public SetupModel Setup(string userEmail)
+        public SetupResponse Setup(string userEmail)
         {
             _logger.LogInformation("Setup MFA e-mail: {Email}", userEmail);
 
@@ -39,18 +39,18 @@ namespace IXTEREN.Acesso.Services
 
             _logger.LogDebug("Setup MFA e-mail: {Email} Token gerado", userEmail);
 
-            return new SetupModel
+            return new SetupResponse
             {
                 SecretKey = secretKey,
                 QrCodeBase64 = MultiFactorToken.GenerateQRCode(secretKey, $"WebAppAcesso", userEmail)
             };
         }
-        public static bool ValidateToken(ValidateModel request, bool persistir = true)
+        public static bool ValidateToken(ValidateRequest request, bool persistir = true)
         {
             var isValid = MultiFactorToken.ValidarToken(request.SecretKey, request.Token, 1);
 
             if (isValid && persistir) {
-                new UsuarioAcessoCentralService((DML.TiposAcesso.TipoProduto)request.Ambiente).GravarMfaSecret(request.UsuarioCodigo, request.SecretKey);
+                new BLL.BoUsuario((DML.TiposAcesso.TipoProduto)request.Ambiente).Gravar2FAUsuario(request.UsuarioCodigo, request.SecretKey);
             }
 
             return isValid;

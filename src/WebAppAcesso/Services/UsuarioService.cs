@@ -9,7 +9,6 @@ using IXTEREN.Acesso.Modelos;
 using IXTEREN.Clientes;
 using IXTEREN.Padrao.Exceptions;
 using IXTEREN.Padrao.Interfaces;
-using IXTEREN.Padrao.Tipos;
 using IXTEREN.Util;
 using IXTEREN.Util.DML;
 using IXTEREN.Util.Tipos;
@@ -98,7 +97,7 @@ public class UsuarioService(ILogger<UsuarioService> logger, IKeyedServiceProvide
         foreach (var item in SiglaClienteHelper.GetProdutosCliente(Sigla.Cliente))
         {
             var dalUsuario = new DispatcherUsuario(item);
-            var usuario = dalUsuario.ConsultarUsuario_Login(pLogin, false);
+            var usuario = dalUsuario.ConsultarUsuario_Login(pLogin);
 
             if (usuario != null)
             {
@@ -127,7 +126,7 @@ public class UsuarioService(ILogger<UsuarioService> logger, IKeyedServiceProvide
         foreach (var item in SiglaClienteHelper.GetProdutosCliente(Sigla.Cliente))
         {
             var dalUsuario = new DispatcherUsuario(item);
-            var usuario = dalUsuario.ConsultarUsuario_Login(pLogin, false);
+            var usuario = dalUsuario.ConsultarUsuario_Login(pLogin);
 
             if (usuario != null)
             {
@@ -292,7 +291,7 @@ public class UsuarioService(ILogger<UsuarioService> logger, IKeyedServiceProvide
                 }
             }
 
-            var usuarioBll = new BoUsuario(request.TipoProduto);
+            var usuarioBll = new BoUsuario((TipoProduto)request.TipoProduto);
 
             var codUsuarioInserido = usuarioBll.IncluirUsuario(
                 request.Login,
@@ -300,10 +299,10 @@ public class UsuarioService(ILogger<UsuarioService> logger, IKeyedServiceProvide
                 request.NomeUsuario,
                 request.CPF,
                 request.DataNascimento,
-                request.TipoUsuario,
-                request.PerfilUsuario,
+                (TipoUsuario)request.TipoUsuario,
+                (PerfilUsuario)request.PerfilUsuario,
                 gruposUsuario,
-                request.TipoAcessoUsuario,
+                (TipoAcessoUsuario)request.TipoAcessoUsuario,
                 request.Email,
                 request.CodigoAlcada,
                 request.ConsultaNaoPerturbeManual,
@@ -384,7 +383,7 @@ public class UsuarioService(ILogger<UsuarioService> logger, IKeyedServiceProvide
         return pListOrigem.Intersect(pListCompare).Any();
     }
 
-    public MenuModel GetAvailableModules(Usuario usu)
+    public MenuModel GetAvailableModules(ConsultaUsuariosResponse usuarioLogado)
     {
         MenuModel menu = new()
         {
@@ -405,12 +404,12 @@ public class UsuarioService(ILogger<UsuarioService> logger, IKeyedServiceProvide
         return menu;
     }
 
-    private static Rotinas RetornarRotinasUsuario(TipoProduto pTipoProduto, GruposUsuario pGruposUsuarios)
+    public IEnumerable<IRotina> RetornarRotinasUsuario(TipoProduto pTipoProduto, Usuario pGruposUsuarios)
     {
         var listRotinas = new Rotinas();
         var boGrupoUsuario = new BoGrupoUsuario(pTipoProduto);
 
-        foreach (var item in pGruposUsuarios)
+        foreach (var item in pGruposUsuarios.GruposUsuario)
         {
             var rotinasGrupo = boGrupoUsuario.ConsultarRotinasGrupoUsuario(item.CodigoGrupo);
             if (rotinasGrupo != null && rotinasGrupo.Count > 0)
