@@ -2,7 +2,8 @@
 # Starts the MariaDB server that stands in for the product's database server, and loads the schema
 # (db/*.sql, in name order) from scratch into one database per system name.
 # Settings (environment): IXTEREN_DB_HOST (127.0.0.1), IXTEREN_DB_PORT (3306),
-# IXTEREN_DB_USER (acesso), IXTEREN_DB_PASSWORD (acesso), IXTEREN_DB_DATADIR (/var/lib/mysql).
+# IXTEREN_DB_USER (acesso), IXTEREN_DB_PASSWORD (acesso), IXTEREN_DB_DATADIR (/var/lib/mysql),
+# IXTEREN_DB_SOCKET (/run/mysqld/mysqld.sock).
 # Usage: db/server.sh [database ...]   (default: the four system databases)
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -11,20 +12,20 @@ PORT="${IXTEREN_DB_PORT:-3306}"
 USER_="${IXTEREN_DB_USER:-acesso}"
 PASS="${IXTEREN_DB_PASSWORD:-acesso}"
 DATADIR="${IXTEREN_DB_DATADIR:-/var/lib/mysql}"
-SOCK="/run/mysqld/mysqld.sock"
+SOCK="${IXTEREN_DB_SOCKET:-/run/mysqld/mysqld.sock}"
 
 if ! command -v mariadbd >/dev/null 2>&1; then
     apt-get update -qq
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mariadb-server mariadb-client >/dev/null
 fi
 
-mkdir -p /run/mysqld
+mkdir -p "$(dirname "$SOCK")"
 if ! mariadb-admin --socket="$SOCK" ping >/dev/null 2>&1; then
     if [ ! -d "$DATADIR/mysql" ]; then
         mariadb-install-db --user=root --datadir="$DATADIR" >/dev/null
     fi
     nohup mariadbd --user=root --datadir="$DATADIR" --bind-address="$HOST" --port="$PORT" \
-        --socket="$SOCK" --log-bin-trust-function-creators=1 >/tmp/mariadbd.log 2>&1 &
+        --socket="$SOCK" --log-bin-trust-function-creators=1 >"$DATADIR.log" 2>&1 &
     for _ in $(seq 1 60); do
         mariadb-admin --socket="$SOCK" ping >/dev/null 2>&1 && break
         sleep 1

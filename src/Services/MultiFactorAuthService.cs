@@ -8,7 +8,7 @@ using Microsoft.Extensions.Options;
 
 namespace IXTEREN.Acesso.Services
 {
-    public class MultiFactorAuthService
+    public class MultiFactorAuthService : IMultiFactorAuthService
     {
         private readonly BaseAppSettings _appSettings;
         private readonly ILogger<MultiFactorAuthService> _logger;
@@ -22,6 +22,10 @@ namespace IXTEREN.Acesso.Services
         {
             return Funcionalidades.PossuiMFA && _appSettings.Ambiente != "DEV";
         }
+
+        public bool IsMFAFeatureEnabled() => UsaTwoFactor();
+
+        bool IMultiFactorAuthService.ValidateToken(ValidateRequest request) => ValidateToken(request);
 
         public bool RequerMfa(Usuario usuario)
         {
