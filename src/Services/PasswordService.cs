@@ -37,7 +37,7 @@ namespace IXTEREN.Acesso.Services
         private static readonly string C_PASS_REGEX_ONE_DIGIT = @"(?=.*\d)"; // 0-9
         private static readonly string C_PASS_REGEX_ONE_SPECIAL = @"(?=.*[!@#$%^&*()\-_=+\[\]{};:,.<>?/\\|_])"; // Uma lista de caracteres especiais
         // combine regex to validate
-        private static readonly Regex _strongPassRule = new Regex($"^{C_PASS_REGEX_ONE_UPPERCASE}{C_PASS_REGEX_ONE_DIGIT}{C_PASS_REGEX_ONE_SPECIAL}{C_PASS_REGEX_LENGTH}", RegexOptions.Compiled);
+        private static readonly Regex _strongPassRule = new Regex($"^{C_PASS_REGEX_ONE_UPPERCASE}{C_PASS_REGEX_ONE_DIGIT}{C_PASS_REGEX_ONE_SPECIAL}{C_PASS_REGEX_LENGTH}$", RegexOptions.Compiled);
 
         public static bool IsValidPassword(SecureString password, SecureString senhaAtual, TipoProduto tipoProduto, IParametrosAcesso parametrosAcesso, string loginUsuario, out List<string> errors)
         {
