@@ -161,7 +161,7 @@ namespace IXTEREN.Acesso.Tests
             UrlFrontConsig = "https://consig.exemplo/", UrlMenu = "https://menu.exemplo", UrlComissoesCartao = "https://cmss.exemplo"
         };
 
-        private static string Token(string url) => Uri.UnescapeDataString(url.Substring(url.IndexOf("&token=") + 7).Split('&')[0]);
+        private static string Token(string url) => url.Substring(url.IndexOf("&token=") + 7).Split('&')[0];
 
         [Fact]
         public void GeraUrlRedirecionamentoSsoLevaTokenQueValidarTokenIxterenLe()

@@ -83,7 +83,9 @@ namespace IXTEREN.Acesso.Tests
         public void SessaoExpiradaNaoValidaELimparExpiradasARemove()
         {
             var login = Dados.NovoLogin();
+            var ativo = Dados.NovoLogin();
             var sessao = Sessoes.AbrirOuSubstituirSessao(login, true, "10.0.0.1", "xunit", "WEB");
+            var sessaoAtiva = Sessoes.AbrirOuSubstituirSessao(ativo, true, "10.0.0.1", "xunit", "WEB");
             Expirar(login);
 
             Assert.False(Sessoes.ValidarSessao(login, sessao.SessaoId, 1, false));
@@ -91,6 +93,7 @@ namespace IXTEREN.Acesso.Tests
             var nova = Sessoes.AbrirOuSubstituirSessao(login, true, "10.0.0.1", "xunit", "WEB");
 
             Assert.Equal((1, false), (nova.VersaoSessao, nova.SubstituiuSessaoAnterior));
+            Assert.True(Sessoes.ValidarSessao(ativo, sessaoAtiva.SessaoId, 1, true));
         }
 
         [Theory]
