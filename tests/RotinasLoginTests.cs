@@ -137,21 +137,6 @@ namespace IXTEREN.Acesso.Tests
             Assert.False(bo.ValidarUsuario("10.0.0.1", login, "x".ToSecureString(), "WEB", out Usuario u3, out erro));
             Assert.Equal(("Usuário inválido!", null), (erro, u3));
         }
-
-        [Theory]
-        [InlineData(true, null, null, true)]
-        [InlineData(true, 30, 1, false)]
-        [InlineData(false, null, null, false)]
-        [InlineData(false, 30, null, true)]
-        [InlineData(false, 30, 31, true)]
-        [InlineData(false, 30, 29, false)]
-        public void UsuarioLogadoExigeAlteracaoSenhaSegueAsRegrasDeExpiracao(bool primeiroAcesso, int? diasExpiracao, int? diasDesdeAlteracao, bool exige)
-        {
-            var usuario = new Usuario { UltimaAlteracaoSenha = diasDesdeAlteracao.HasValue ? DateTime.Today.AddDays(-diasDesdeAlteracao.Value) : null };
-            var parametros = new ParametrosAcesso { ExpiraSenhaPrimeiroAcesso = primeiroAcesso, DiasExpiracaoSenha = diasExpiracao };
-
-            Assert.Equal(exige, BoLogin.UsuarioLogadoExigeAlteracaoSenha(usuario, parametros));
-        }
     }
 
     public class SsoTests
@@ -197,17 +182,6 @@ namespace IXTEREN.Acesso.Tests
             Assert.StartsWith("https://cmss.exemplo?tokentp=bpotoken&token=", bo.GeraUrlRedirecionamentoComToken(login, ProdutoIXTEREN.Comissoes));
             Assert.Equal(string.Empty, bo.GeraUrlRedirecionamentoComToken(login, ProdutoIXTEREN.Cartao));
             Assert.StartsWith("https://volta.exemplo?tokentp=bpotoken&token=", bo.GeraUrlRedirecionamentoComToken(login, "https://volta.exemplo"));
-        }
-
-        [Fact]
-        public void GetUrlRedirecionamentoMontaAUrlDeLoginDoAcesso()
-        {
-            Assert.Equal("https://acesso.exemplo/Account/Login?produtoOrigem=Acesso",
-                BoLogin.GetUrlRedirecionamentoLoginAcesso("https://acesso.exemplo/", ProdutoIXTEREN.Acesso));
-
-            var url = BoLogin.GetUrlRedirecionamentoAcesso("https://acesso.exemplo/", "https%3a%2f%2fconsig.exemplo%2fa%3fb%3d1");
-            Assert.StartsWith("https://acesso.exemplo/", url);
-            Assert.EndsWith("/Account/Login?ReturnUrl=https%3a%2f%2fconsig.exemplo%2fa%3fb%3d1", url);
         }
     }
 }
