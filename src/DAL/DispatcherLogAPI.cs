@@ -95,9 +95,9 @@ namespace IXTEREN.Acesso.DAL
             string[] pNomeParametros = { "@NRPROP", "@ENDPOINT", "@DATAEHORA", "@BODY", "@WHTYPE", "@WHKEY", "@IDREQ" };
             // The id is returned from the last slot of the values array, so that slot must stay
             // last when the arrays are edited.
-            var parametros = new object[] { pNumeroProposta, pEndPoint, DateTime.Now, pBody,  0, pWebHookType, pKey };
+            var parametros = new object[] { pNumeroProposta, pEndPoint, DateTime.Now, pBody, pWebHookType, pKey, 0 };
             var tipoParametros = new[] { DbType.Int32, DbType.String, DbType.DateTime, DbType.String, DbType.String, DbType.String, DbType.Int32 };
-            var direcoesParametros = new[] { ParameterDirection.Input, ParameterDirection.Input, ParameterDirection.Input, ParameterDirection.Input, ParameterDirection.Input, ParameterDirection.Output };
+            var direcoesParametros = new[] { ParameterDirection.Input, ParameterDirection.Input, ParameterDirection.Input, ParameterDirection.Input, ParameterDirection.Input, ParameterDirection.Input, ParameterDirection.Output };
             AcessoTabelasJD.ExecutarRequisicao(PROC_LOGWEBHOOK_INCLUIR, pNomeParametros, ref parametros, tipoParametros, direcoesParametros);
             return Convert.ToInt32(parametros[parametros.Length - 1]);
         }
@@ -208,9 +208,8 @@ namespace IXTEREN.Acesso.DAL
                 };
                 AcessoTabelasJD.ExecutarRequisicao(PROC_PARAMETROS_LOG_EXCLUIR, ref parametros);
 
-                // Inserts the whole collection again on every pass of the group loop, not only the
-                // rules of the current group.
-                foreach (var regraApi in pRegrasLogApi)
+                // Inserts only the rules of the current group, so no group is inserted twice.
+                foreach (var regraApi in pRegrasLogApi.Where(r => r.Endpoint.Split('.')[0] == ApiGroup))
                 {
                     var paramRequisicao = new object[]
                     {
