@@ -24,5 +24,13 @@ namespace IXTEREN.Stubs
         public static string Cliente => Ler("IXTEREN_CLIENTE", "Demonstracao");
         /// <summary>The client's licence text; empty when unset.</summary>
         public static string Licenca => Ler("IXTEREN_LICENCA", string.Empty);
+        /// <summary>Address and port of the SMTP stand-in (ServidorSmtp).</summary>
+        public static string SmtpHost => Ler("IXTEREN_SMTP_HOST", "127.0.0.1");
+        public static int SmtpPorta => int.Parse(Ler("IXTEREN_SMTP_PORT", "2525"));
+        /// <summary>The only user and password the SMTP stand-in accepts.</summary>
+        public static string SmtpUsuario => Ler("IXTEREN_SMTP_USER", "acesso");
+        public static string SmtpSenha => Ler("IXTEREN_SMTP_PASSWORD", "acesso");
+        /// <summary>Folder where the SMTP stand-in writes each message it receives (.eml).</summary>
+        public static string SmtpPasta => Ler("IXTEREN_SMTP_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ixteren-smtp"));
     }
 }
