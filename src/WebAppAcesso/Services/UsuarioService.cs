@@ -110,6 +110,7 @@ public class UsuarioService(ILogger<UsuarioService> logger, IKeyedServiceProvide
                     usuario.AlcadaUsuario = dalAlcadaEsteira.ConsultarAlcada(usuario.CodigoAlcada);
                 }
 
+                usuario.TipoProduto = item;
                 produtos.Add(item);
                 listUsuario.Add(usuario);
             }
@@ -467,7 +468,7 @@ public class UsuarioService(ILogger<UsuarioService> logger, IKeyedServiceProvide
 
             // Cpf do Usuario
             var cpf = param[2];
-            if (string.IsNullOrEmpty(cpf) || CpfCNPJ.ValidaCpfCNPJ(CpfCNPJ.TipoCPFCNPJ.CPF, Convert.ToDouble(cpf)))
+            if (string.IsNullOrEmpty(cpf) || !CpfCNPJ.ValidaCpfCNPJ(CpfCNPJ.TipoCPFCNPJ.CPF, Convert.ToDouble(cpf)))
             {
                 mensagemValidacao = "Cpf inválido";
                 return false;
@@ -490,7 +491,7 @@ public class UsuarioService(ILogger<UsuarioService> logger, IKeyedServiceProvide
             // Validade do token em horas
             var expireToken = new DateTime(Convert.ToInt64(param[4]));
 
-            var diferenca = expireToken - DateTime.Now.ToUniversalTime();
+            var diferenca = DateTime.Now.ToUniversalTime() - expireToken;
             if (diferenca.TotalHours > 2)
             {
                 mensagemValidacao = "Token expirado";
