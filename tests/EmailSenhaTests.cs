@@ -115,7 +115,7 @@ namespace IXTEREN.Acesso.Tests
             Assert.Equal("Link inválido", await new BoUsuario(CaixaSmtp.Produto).EnviarEmailSenha(modelo, " ", CaixaSmtp.Template));
             Assert.Equal("Caminho do template de e-mail inválido", await new BoUsuario(CaixaSmtp.Produto).EnviarEmailSenha(modelo, "https://a", ""));
             Assert.Equal("Configurações de envio de e-mail não encontradas.",
-                await new BoUsuario(TipoProduto.FinanciamentoVeiculos).EnviarEmailSenha(modelo, "https://a", CaixaSmtp.Template));
+                await new BoUsuario(TipoProduto.NaoDefinido).EnviarEmailSenha(modelo, "https://a", CaixaSmtp.Template));
         }
 
         [Fact]
