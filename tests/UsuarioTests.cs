@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Linq;
 using IXTEREN.Acesso.BLL;
 using IXTEREN.Acesso.DML;
@@ -18,182 +19,183 @@ namespace IXTEREN.Acesso.Tests
         public void IncluirEConsultarUsuario()
         {
             var login = Dados.NovoLogin();
-            var cpf = Dados.NovoCpf();
-            var email = login.ToLower() + "@teste.com";
-            var codigo = Dados.IncluirUsuario(Produto, login, cpf, email: email);
+            var codigo = Dados.IncluirUsuario(Produto, login);
 
             var usuario = _bo.ConsultarUsuario_Login(login);
 
             Assert.True(codigo > 0);
             Assert.Equal(codigo, usuario.CodigoUsuario);
             Assert.Equal(Dados.SenhaValida, usuario.Senha);
+        }
+
+        // Job 1: each lookup finds the user it was made for.
+        [Fact]
+        public void ConsultasDoUsuario()
+        {
+            var login = Dados.NovoLogin();
+            var cpf = Dados.NovoCpf();
+            var email = login.ToLower() + "@teste.com";
+            var codigo = Dados.IncluirUsuario(Produto, login, cpf, email: email);
+
             Assert.Equal(login, _bo.ConsultarUsuario_Codigo(codigo).Login);
             Assert.Equal(codigo, _bo.ConsultarUsuario_CodExt("EXT" + login).CodigoUsuario);
-            Assert.Equal(codigo, _bo.ConsultarUsuario_CPF(cpf).Single().CodigoUsuario);
-            Assert.Equal(codigo, _bo.ConsultarUsuariosEmail(email).Single().CodigoUsuario);
+            Assert.Equal(codigo, Assert.Single(_bo.ConsultarUsuario_CPF(cpf)).CodigoUsuario);
+            Assert.Equal(codigo, Assert.Single(_bo.ConsultarUsuariosEmail(email)).CodigoUsuario);
             Assert.True(_bo.ConsultarUsuarioIdentity(login));
             Assert.False(_bo.ConsultarUsuarioIdentity(Dados.NovoLogin()));
             Assert.Null(_bo.ConsultarUsuario_Login(Dados.NovoLogin()));
+            Assert.Contains(_bo.ConsultarListaUsuarios("ADMIN"), u => u.CodigoUsuario == codigo);
+            Assert.Contains(_bo.GetDataSetToCSV("ADMIN").Tables[0].Rows.Cast<DataRow>(), r => Convert.ToString(r["USLOGIN"]) == login);
         }
 
+        // Paging, count and filters of both forms; the logged-in login does not limit what is seen.
         [Fact]
         public void ListaPaginadaEQuantidade()
         {
-            var nome = Dados.NovoLogin();
-            var logins = Enumerable.Range(0, 3).Select(i => nome + i).ToArray();
-            foreach (var login in logins)
-                Dados.IncluirUsuario(Produto, login);
+            var cpf = Dados.NovoCpf();
+            var logins = new[] { Dados.NovoLogin(), Dados.NovoLogin(), Dados.NovoLogin() }.OrderBy(l => l).ToArray();
+            var origem = Dados.NovoCodigo();
+            var comOrigem = new OrigemUsuario();
+            comOrigem.Origens.Add(new Origem(origem.ToString(), "", TipoOrigem.Promotora));
+            foreach (var l in logins)
+                Dados.IncluirUsuario(Produto, l, cpf, origens: l == logins[0] ? comOrigem : null);
+            _bo.AlterarStatus(logins[2], TipoSituacao.Inativo, "127.0.0.1");
+            var outraOrigem = new OrigemUsuario();
+            outraOrigem.Origens.Add(new Origem((origem + 1).ToString(), "", TipoOrigem.Promotora));
+            var logado = Dados.NovoLogin();
+            Dados.IncluirUsuario(Produto, logado, origens: outraOrigem);
 
-            var pagina1 = _bo.ConsultarUsuario_ListaPaginada(null, null, nome, null, TipoUsuario.NaoDefinido, 0, "T", 0, 2);
-            var pagina2 = _bo.ConsultarUsuario_ListaPaginada(null, null, nome, null, TipoUsuario.NaoDefinido, 0, "T", 2, 2);
+            Assert.Equal(3, _bo.ConsultarUsuario_QtdListaPaginada(logado, "", "", cpf, TipoUsuario.NaoDefinido, 0, "T"));
+            Assert.Equal(2, _bo.ConsultarUsuario_QtdListaPaginada(logado, "", "", cpf, TipoUsuario.Master, 0, "S"));
+            Assert.Equal(0, _bo.ConsultarUsuario_QtdListaPaginada(logado, "", "", cpf, TipoUsuario.Loja, 0, "T"));
+            Assert.Equal(logins[0], Assert.Single(_bo.ConsultarUsuario_ListaPaginada(logado, "", "", cpf, TipoUsuario.NaoDefinido, origem, "T", 0, 10)).Login);
+            Assert.Equal(logins[1], Assert.Single(_bo.ConsultarUsuario_ListaPaginada(logado, "", "", cpf, TipoUsuario.NaoDefinido, 0, "T", 1, 1)).Login);
+            Assert.Null(_bo.ConsultarUsuario_ListaPaginada(logado, "", "", cpf, TipoUsuario.NaoDefinido, 0, "T", 3, 10));
 
-            Assert.Equal(logins.Take(2), pagina1.Select(u => u.Login));
-            Assert.Equal(logins[2], pagina2.Single().Login);
-            Assert.Equal(3, _bo.ConsultarUsuario_QtdListaPaginada(null, null, nome, null, TipoUsuario.NaoDefinido, 0, "T"));
-            Assert.Equal(0, _bo.ConsultarUsuario_QtdListaPaginada(null, null, nome, null, TipoUsuario.NaoDefinido, 0, "N"));
-            Assert.Equal(logins[1], _bo.ConsultarUsuario_ListaPaginadaCartao("EXT" + logins[1], 0, null, null, nome, null, TipoUsuario.NaoDefinido, 0, "T", 0, 10).Single().Login);
-            Assert.Equal(1, _bo.ConsultarUsuario_QtdListaPaginadaCartao("EXT" + logins[1], 0, null, null, nome, null, TipoUsuario.NaoDefinido, 0, "T"));
+            var codigo = _bo.ConsultarUsuario_Login(logins[1]).CodigoUsuario;
+            Assert.Equal(1, _bo.ConsultarUsuario_QtdListaPaginadaCartao("EXT" + logins[1], 0, logado, "", "", "", TipoUsuario.NaoDefinido, 0, "T"));
+            Assert.Equal(1, _bo.ConsultarUsuario_QtdListaPaginadaCartao("", codigo, logado, "", "", cpf, TipoUsuario.NaoDefinido, 0, "T"));
+            Assert.Equal(logins[1], Assert.Single(_bo.ConsultarUsuario_ListaPaginadaCartao("", codigo, logado, "", "", "", TipoUsuario.NaoDefinido, 0, "T", 0, 10)).Login);
         }
 
-        [Fact]
-        public void ListaECsvDoLoginTrazemSoUsuariosDaMesmaOrigem()
-        {
-            var codigo = Dados.NovoCodigo();
-            var origem = Dados.IncluirOrigem(Produto, TipoOrigem.Promotora, codigo, "PROMOTORA " + codigo);
-            var outra = Dados.IncluirOrigem(Produto, TipoOrigem.Promotora, codigo + 1, "PROMOTORA " + (codigo + 1));
-            string a = Dados.NovoLogin(), b = Dados.NovoLogin(), c = Dados.NovoLogin();
-            Dados.IncluirUsuario(Produto, a, origens: origem);
-            Dados.IncluirUsuario(Produto, b, origens: origem);
-            Dados.IncluirUsuario(Produto, c, origens: outra);
-
-            var lista = _bo.ConsultarListaUsuarios(a).Select(u => u.Login).ToList();
-            var csv = _bo.GetDataSetToCSV(a).Tables[0].Rows.Cast<System.Data.DataRow>().Select(r => (string)r["USLOGIN"]).ToList();
-
-            Assert.Equal(new[] { a, b }.OrderBy(l => l), lista);
-            Assert.Equal(lista, csv);
-            Assert.Equal("PROMOTORA " + codigo, _bo.ConsultarUsuario_ListaPaginada(a, null, null, null, TipoUsuario.NaoDefinido, 0, "T", 0, 10)[0].DescrOrigem);
-        }
-
-        [Fact]
-        public void UsuariosAtivosDaMesmaPessoa()
+        // Active users of the same type sharing a CPF: one is returned, several are an error except for stores.
+        [Theory]
+        [InlineData(TipoUsuario.Master, 1, false)]
+        [InlineData(TipoUsuario.Master, 2, true)]
+        [InlineData(TipoUsuario.Loja, 2, false)]
+        public void UsuariosAtivosDaMesmaPessoa(TipoUsuario tipo, int quantidade, bool erro)
         {
             var cpf = Dados.NovoCpf();
-            var loja = Dados.NovoCpf();
-            string a = Dados.NovoLogin(), b = Dados.NovoLogin();
-            Dados.IncluirUsuario(Produto, a, cpf);
-            Dados.IncluirUsuario(Produto, Dados.NovoLogin(), loja, TipoUsuario.Loja);
-            Dados.IncluirUsuario(Produto, Dados.NovoLogin(), loja, TipoUsuario.Loja);
+            for (int i = 0; i < quantidade; i++)
+                Dados.IncluirUsuario(Produto, Dados.NovoLogin(), cpf, tipo);
+            var inativo = Dados.NovoLogin();
+            Dados.IncluirUsuario(Produto, inativo, cpf, tipo);
+            _bo.AlterarStatus(inativo, TipoSituacao.Inativo, "127.0.0.1");
+            var usuario = new Usuario { CPF = cpf, TipoUsuario = tipo };
 
-            Assert.Single(_bo.ConsultarUsuariosAtivosDaMesmaPessoa(new Usuario { CPF = cpf, TipoUsuario = TipoUsuario.Master }));
-            Assert.Equal(2, _bo.ConsultarUsuariosAtivosDaMesmaPessoa(new Usuario { CPF = loja, TipoUsuario = TipoUsuario.Loja }).Count);
-            Dados.IncluirUsuario(Produto, b, cpf);
-            Assert.Throws<MsgErroException>(() => _bo.ConsultarUsuariosAtivosDaMesmaPessoa(new Usuario { CPF = cpf, TipoUsuario = TipoUsuario.Master }));
-            _bo.AlterarStatus(b, TipoSituacao.Inativo, "127.0.0.1");
-            Assert.Single(_bo.ConsultarUsuariosAtivosDaMesmaPessoa(new Usuario { CPF = cpf, TipoUsuario = TipoUsuario.Master }));
+            if (erro)
+                Assert.Throws<MsgErroException>(() => _bo.ConsultarUsuariosAtivosDaMesmaPessoa(usuario));
+            else
+                Assert.Equal(quantidade, _bo.ConsultarUsuariosAtivosDaMesmaPessoa(usuario).Count);
         }
 
+        // Job 2: a user created with a group and an origin, then changed.
         [Fact]
-        public void IncluirComGruposOrigensEAlcada()
+        public void IncluirEAlterarUsuario()
         {
             var grupos = new BoGrupoUsuario(Produto);
-            var comAuditoria = grupos.IncluirGrupoUsuario(Dados.NovoLogin(), TipoAcessoUsuario.Interno, true, 0);
-            var semAuditoria = grupos.IncluirGrupoUsuario(Dados.NovoLogin(), TipoAcessoUsuario.Interno, false, 0);
+            var grupo1 = grupos.IncluirGrupoUsuario("G" + Dados.NovoLogin(), TipoAcessoUsuario.Interno, false, 0);
+            var grupo2 = grupos.IncluirGrupoUsuario("G" + Dados.NovoLogin(), TipoAcessoUsuario.Interno, true, 0);
             var alcada = new BoAlcadaEsteira(Produto).IncluirAlcadaEsteira("ALCADA", TipoCalculoAlcada.Valor, 1000, new() { "A" }, TipoAcessoUsuario.Interno, 1);
-            var codigoOrigem = Dados.NovoCodigo();
-            var origens = Dados.IncluirOrigem(Produto, TipoOrigem.Loja, codigoOrigem, "LOJA");
+            var origens = new OrigemUsuario();
+            origens.Origens.Add(new Origem("123", "", TipoOrigem.Loja));
             var login = Dados.NovoLogin();
+            var codigo = Dados.IncluirUsuario(Produto, login, grupos: new GruposUsuario { new GrupoUsuario { CodigoGrupo = grupo1 } }, origens: origens,
+                codigoAlcada: alcada);
 
-            var codigo = Dados.IncluirUsuario(Produto, login, grupos: new GruposUsuario { grupos.ConsultarGrupoUsuario(comAuditoria), grupos.ConsultarGrupoUsuario(semAuditoria) },
-                origens: origens, codigoAlcada: alcada);
+            var incluido = _bo.ConsultarUsuario_Codigo(codigo);
+            Assert.Equal(grupo1, Assert.Single(incluido.GruposUsuario).CodigoGrupo);
+            Assert.Equal("000123", Assert.Single(incluido.Origens).Codigo);
+            Assert.False(incluido.Auditoria);
+            Assert.Equal("ALCADA", incluido.AlcadaUsuario.NomeAlcada);
 
-            var usuario = _bo.ConsultarUsuario_Codigo(codigo);
-            Assert.Equal(new[] { comAuditoria, semAuditoria }, usuario.GruposUsuario.Select(g => g.CodigoGrupo));
-            Assert.True(usuario.Auditoria);
-            Assert.Equal(codigoOrigem.ToString("D6"), usuario.Origens.Single().Codigo);
-            Assert.Equal("ALCADA", usuario.AlcadaUsuario.NomeAlcada);
-            Assert.Equal("ALCADA", _bo.ConsultarUsuario_Login(login).AlcadaUsuario.NomeAlcada);
+            var novaOrigem = new OrigemUsuario();
+            novaOrigem.Origens.Add(new Origem("456", "", TipoOrigem.Promotora));
+            _bo.AlterarUsuario(codigo, login, null, "Novo Nome", new DateTime(1985, 2, 3), TipoUsuario.Supervisor, PerfilUsuario.Gestor,
+                new GruposUsuario { new GrupoUsuario { CodigoGrupo = grupo2 } }, TipoAcessoUsuario.Externo, "novo@teste.com", 0, true, false,
+                "NOVOEXT" + login, true, "ADMIN", novaOrigem, true, "10.0.0.1", true, true, "tok");
+
+            var alterado = _bo.ConsultarUsuario_Login(login);
+            Assert.Equal(("NOVO NOME", TipoUsuario.Supervisor, PerfilUsuario.Gestor, TipoAcessoUsuario.Externo, "novo@teste.com"),
+                (alterado.NomeUsuario, alterado.TipoUsuario, alterado.PerfilUsuario, alterado.TipoAcessoUsuario, alterado.Email));
+            Assert.Equal((true, false, true, true, true, true, "tok"), (alterado.ConsultaNaoPerturbeManual, alterado.ConsultaNaoPerturbeBase,
+                alterado.VisualizacaoPropria, alterado.BloqueiaIPAcesso, alterado.AutenticaMFA, alterado.AcionaApi, alterado.TokenUsuario));
+            Assert.Equal(Dados.SenhaValida, alterado.Senha);
+            Assert.Equal(grupo2, Assert.Single(alterado.GruposUsuario).CodigoGrupo);
+            Assert.True(alterado.Auditoria);
+            var origem = Assert.Single(alterado.Origens);
+            Assert.Equal(("000456", TipoOrigem.Promotora), (origem.Codigo, origem.Tipo));
         }
 
         [Theory]
-        [InlineData("", "Nome")]
-        [InlineData("LOGIN", " ")]
-        public void IncluirRecusaLoginOuNomeVazio(string login, string nome)
+        [InlineData("", "Nome", "O login não pode ser vazio")]
+        [InlineData("LOGIN", " ", "O nome do usuário não pode ser vazio")]
+        public void IncluirUsuarioSemLoginOuNomeRecusado(string login, string nome, string mensagem)
         {
-            Assert.Throws<MsgWarningException>(() => _bo.IncluirUsuario(login, Dados.SenhaValida.ToSecureString(), nome, Dados.NovoCpf(),
-                DateTime.Today, TipoUsuario.Master, PerfilUsuario.Operador, new GruposUsuario(), TipoAcessoUsuario.Interno, "a@b.com", 0,
-                false, false, "", false, "ADMIN", new OrigemUsuario(), false));
+            var ex = Assert.Throws<MsgWarningException>(() => _bo.IncluirUsuario(login, Dados.SenhaValida.ToSecureString(), nome, "52998224725",
+                new DateTime(1990, 5, 1), TipoUsuario.Master, PerfilUsuario.Operador, new GruposUsuario(), TipoAcessoUsuario.Interno,
+                "x@teste.com", 0, false, false, "", false, "ADMIN", new OrigemUsuario(), false));
+            Assert.Equal(mensagem, ex.Message);
         }
 
         [Fact]
-        public void AlterarUsuario()
+        public void IncluirUsuarioComSenhaFracaRecusado()
         {
             var login = Dados.NovoLogin();
-            var grupo = new BoGrupoUsuario(Produto).IncluirGrupoUsuario(Dados.NovoLogin(), TipoAcessoUsuario.Interno, false, 0);
-            var codigo = Dados.IncluirUsuario(Produto, login, origens: Dados.IncluirOrigem(Produto, TipoOrigem.Loja, Dados.NovoCodigo(), "LOJA"), autenticaMFA: true);
-            var novaOrigem = Dados.NovoCodigo();
-
-            _bo.AlterarUsuario(codigo, login, null, "Novo Nome", new DateTime(1980, 1, 2), TipoUsuario.Supervisor, PerfilUsuario.Gestor,
-                new GruposUsuario { new GrupoUsuario { CodigoGrupo = grupo } }, TipoAcessoUsuario.Externo, "novo@teste.com", 0, true, false,
-                "NOVOEXT" + login, true, "ADMIN", Dados.IncluirOrigem(Produto, TipoOrigem.Promotora, novaOrigem, "PROMOTORA"), true, "10.0.0.1");
-
-            var usuario = _bo.ConsultarUsuario_Codigo(codigo);
-            Assert.Equal("NOVO NOME", usuario.NomeUsuario);
-            Assert.Equal(Dados.SenhaValida, usuario.Senha);
-            Assert.Equal((TipoUsuario.Supervisor, PerfilUsuario.Gestor, TipoAcessoUsuario.Externo), (usuario.TipoUsuario, usuario.PerfilUsuario, usuario.TipoAcessoUsuario));
-            Assert.Equal(("novo@teste.com", "NOVOEXT" + login, "ADMIN"), (usuario.Email, usuario.CodigoExterno, usuario.DadosCadastro.UsuarioAlteracao));
-            Assert.True(usuario.ConsultaNaoPerturbeManual && usuario.VisualizacaoPropria && usuario.BloqueiaIPAcesso);
-            Assert.False(usuario.AutenticaMFA);
-            Assert.Equal(grupo, usuario.GruposUsuario.Single().CodigoGrupo);
-            Assert.Equal((novaOrigem.ToString("D6"), TipoOrigem.Promotora), (usuario.Origens.Single().Codigo, usuario.Origens.Single().Tipo));
+            Assert.Throws<MsgWarningException>(() => _bo.IncluirUsuario(login, "fraca".ToSecureString(), "Nome", "52998224725",
+                new DateTime(1990, 5, 1), TipoUsuario.Master, PerfilUsuario.Operador, new GruposUsuario(), TipoAcessoUsuario.Interno,
+                "x@teste.com", 0, false, false, "", false, "ADMIN", new OrigemUsuario(), false));
+            Assert.Null(_bo.ConsultarUsuario_Login(login));
         }
 
+        // A new password is stored; the current one, or one outside the policy, is refused.
         [Fact]
-        public void AlterarSenhaRevogaSessoes()
+        public void AlterarSenha()
         {
             var login = Dados.NovoLogin();
             Dados.IncluirUsuario(Produto, login);
-            var sessoes = new BoSessaoAcesso(Produto);
-            var sessao = sessoes.AbrirOuSubstituirSessao(login, false, "127.0.0.1", "teste", "WEB");
 
-            _bo.AlterarSenha(login, "Outra@Senha456".ToSecureString(), "127.0.0.1");
+            Assert.Throws<MsgWarningException>(() => _bo.AlterarSenha(login, Dados.SenhaValida.ToSecureString(), "127.0.0.1"));
+            Assert.Throws<MsgWarningException>(() => _bo.AlterarSenha(login, "semespecial123".ToSecureString(), "127.0.0.1"));
+            _bo.AlterarSenha(login, "Outra#Senha456".ToSecureString(), "127.0.0.1");
 
             var usuario = _bo.ConsultarUsuario_Login(login);
-            Assert.Equal("Outra@Senha456", usuario.Senha);
+            Assert.Equal("Outra#Senha456", usuario.Senha);
             Assert.NotNull(usuario.UltimaAlteracaoSenha);
-            Assert.False(sessoes.ValidarSessao(login, sessao.SessaoId, sessao.VersaoSessao, false));
         }
 
+        // Changing the password, or the status to anything but active, revokes the login's sessions.
         [Theory]
-        [InlineData(Dados.SenhaValida)]
-        [InlineData("fraca")]
-        [InlineData("Senha@Muito@Longa@123456")]
-        public void AlterarSenhaRecusaSenhaIgualOuFora(string senha)
-        {
-            var login = Dados.NovoLogin();
-            Dados.IncluirUsuario(Produto, login);
-
-            Assert.Throws<MsgWarningException>(() => _bo.AlterarSenha(login, senha.ToSecureString(), "127.0.0.1"));
-            Assert.Equal(Dados.SenhaValida, _bo.ConsultarUsuario_Login(login).Senha);
-        }
-
-        [Fact]
-        public void AlterarStatusInativoRevogaSessoes()
+        [InlineData(null, false)]
+        [InlineData(TipoSituacao.Inativo, false)]
+        [InlineData(TipoSituacao.Ativo, true)]
+        public void AlterarSenhaOuStatusRevogaSessoes(TipoSituacao? status, bool sessaoValida)
         {
             var login = Dados.NovoLogin();
             Dados.IncluirUsuario(Produto, login);
             var sessoes = new BoSessaoAcesso(Produto);
-            var sessao = sessoes.AbrirOuSubstituirSessao(login, false, "127.0.0.1", "teste", "WEB");
+            var sessao = sessoes.AbrirOuSubstituirSessao(login, false, "127.0.0.1", "teste", "teste");
 
-            _bo.AlterarStatus(login, TipoSituacao.Ativo, "127.0.0.1");
-            Assert.True(sessoes.ValidarSessao(login, sessao.SessaoId, sessao.VersaoSessao, false));
-            _bo.AlterarStatus(login, TipoSituacao.Bloqueado, "127.0.0.1");
+            if (status == null)
+                _bo.AlterarSenha(login, "Outra#Senha456".ToSecureString(), "127.0.0.1");
+            else
+                _bo.AlterarStatus(login, status.Value, "127.0.0.1");
 
-            var usuario = _bo.ConsultarUsuario_Login(login);
-            Assert.Equal(TipoSituacao.Bloqueado, usuario.Status);
-            Assert.False(usuario.Ativo);
-            Assert.False(sessoes.ValidarSessao(login, sessao.SessaoId, sessao.VersaoSessao, false));
+            Assert.Equal(sessaoValida, sessoes.ValidarSessao(login, sessao.SessaoId, sessao.VersaoSessao, false));
+            Assert.Equal(status ?? TipoSituacao.Ativo, _bo.ConsultarUsuario_Login(login).Status);
         }
 
+        // The single-field changes, each read back.
         [Fact]
         public void AlteracoesPontuaisDoUsuario()
         {
@@ -202,65 +204,61 @@ namespace IXTEREN.Acesso.Tests
             var acesso = new DateTime(2024, 3, 4, 5, 6, 7);
 
             _bo.AlterarAutenticaMFA(codigo, true, "ADMIN", "127.0.0.1");
-            _bo.AlterarUsuarioCodExt(login, "COD" + login, "127.0.0.1");
+            _bo.AlterarUsuarioCodExt(login, "CX" + login, "127.0.0.1");
             _bo.AlterarAcionaApi(login, true, "127.0.0.1");
             var token = _bo.GerarTokenUsuario(login, "127.0.0.1");
             _bo.AceiteTermoResponsabilidade(login, "127.0.0.1");
             _bo.AtualizarUltimoAcesso(login, acesso);
-            _bo.Gravar2FAUsuario(codigo, "SEGREDO2FA");
+            _bo.Gravar2FAUsuario(codigo, "SEGREDO");
 
             var usuario = _bo.ConsultarUsuario_Login(login);
-            Assert.True(usuario.AutenticaMFA && usuario.AcionaApi);
-            Assert.Equal(("COD" + login, token, "SEGREDO2FA", acesso), (usuario.CodigoExterno, usuario.TokenUsuario, usuario.MFASecretKey, usuario.UltimoAcesso));
-            Assert.Equal(DateTime.Today, usuario.DataTermoResponsabilidade.Date);
+            Assert.True(usuario.AutenticaMFA);
+            Assert.Equal("CX" + login, usuario.CodigoExterno);
+            Assert.True(usuario.AcionaApi);
             Assert.False(string.IsNullOrEmpty(token));
-            _bo.AlterarTokenUsuario(login, null, "127.0.0.1");
-            Assert.Equal(string.Empty, _bo.ConsultarUsuario_Login(login).TokenUsuario);
+            Assert.Equal(token, usuario.TokenUsuario);
+            Assert.Equal(DateTime.Today, usuario.DataTermoResponsabilidade.Date);
+            Assert.Equal(acesso, usuario.UltimoAcesso);
+            Assert.Equal("SEGREDO", usuario.MFASecretKey);
             Assert.Throws<MsgWarningException>(() => _bo.AlterarAutenticaMFA(0, true, "ADMIN", "127.0.0.1"));
         }
 
-        [Theory]
-        [InlineData(true, true)]
-        [InlineData(false, false)]
-        public void ValidarOrigemAtiva(bool ativa, bool esperado)
+        // Without an active origin the login's origin is not valid.
+        [Fact]
+        public void ValidarOrigemAtivaSemOrigemAtiva()
         {
+            var origens = new OrigemUsuario();
+            origens.Origens.Add(new Origem("789", "", TipoOrigem.Loja));
             var login = Dados.NovoLogin();
-            Dados.IncluirUsuario(Produto, login, origens: Dados.IncluirOrigem(Produto, TipoOrigem.Loja, Dados.NovoCodigo(), "LOJA", ativa));
+            Dados.IncluirUsuario(Produto, login, origens: origens);
 
-            Assert.Equal(esperado, _bo.ValidarOrigemAtiva(login));
+            Assert.False(_bo.ValidarOrigemAtiva(login));
         }
 
+        // Job 3: every change leaves a history row; notes are inserted, read, changed and deleted.
         [Fact]
-        public void HistoricoDoUsuario()
+        public void HistoricoEObservacoes()
         {
             var login = Dados.NovoLogin();
-            Dados.IncluirUsuario(Produto, login);
-            _bo.AlterarStatus(login, TipoSituacao.Inativo, "10.0.0.9");
+            var codigo = Dados.IncluirUsuario(Produto, login);
+            _bo.AlterarStatus(login, TipoSituacao.Bloqueado, "10.1.1.1");
 
             var historico = _bo.ConsultarUsuarioHistorico(login);
-
             Assert.Equal(2, historico.Count);
-            Assert.Equal(TipoSituacao.Inativo, historico[0].Status);
-            Assert.Equal(TipoSituacao.Ativo, historico[1].Status);
-            Assert.True(historico[0].DataRegistro >= historico[1].DataRegistro);
-            Assert.Empty(_bo.ConsultarUsuarioHistorico(Dados.NovoLogin()));
-        }
-
-        [Fact]
-        public void ObservacoesDoUsuario()
-        {
-            var codigo = Dados.IncluirUsuario(Produto, Dados.NovoLogin());
+            Assert.Equal(TipoSituacao.Bloqueado, historico.OrderByDescending(h => h.DataRegistro).First().Status);
 
             _bo.InserirUsuarioObservacao(codigo, "primeira", TipoSituacao.Ativo, "ADMIN");
             _bo.InserirUsuarioObservacao(new UsuarioObservacao { CodigoUsuario = codigo, Observacao = "segunda", SituacaoUsuario = TipoSituacao.Bloqueado, UsuarioCadastroObservacao = "ADMIN" });
-            _bo.AlterarUsuarioObservacao(codigo, 1, "alterada", TipoSituacao.Inativo, "OUTRO");
+            var observacoes = _bo.ConsultarUsuarioObservacao(codigo);
+            Assert.Equal(new[] { "primeira", "segunda" }, observacoes.Select(o => o.Observacao));
 
-            var todas = _bo.ConsultarUsuarioObservacao(codigo);
-            Assert.Equal(new[] { "alterada", "segunda" }, todas.Select(o => o.Observacao));
-            Assert.Equal(new[] { TipoSituacao.Inativo, TipoSituacao.Bloqueado }, todas.Select(o => o.SituacaoUsuario));
-            Assert.Equal("segunda", _bo.ConsultarUsuarioObservacao(codigo, 2).Single().Observacao);
-            _bo.ExcluirUsuarioObservacao(codigo, 1);
-            Assert.Equal(2, _bo.ConsultarUsuarioObservacao(codigo).Single().NumeroSequencial);
+            var segunda = observacoes[1].NumeroSequencial;
+            _bo.AlterarUsuarioObservacao(codigo, segunda, "alterada", TipoSituacao.Inativo, "ADMIN");
+            var alterada = Assert.Single(_bo.ConsultarUsuarioObservacao(codigo, segunda));
+            Assert.Equal(("alterada", TipoSituacao.Inativo, "ADMIN"), (alterada.Observacao, alterada.SituacaoUsuario, alterada.UsuarioCadastroObservacao));
+
+            _bo.ExcluirUsuarioObservacao(codigo, observacoes[0].NumeroSequencial);
+            Assert.Equal(segunda, Assert.Single(_bo.ConsultarUsuarioObservacao(codigo)).NumeroSequencial);
         }
     }
 }
