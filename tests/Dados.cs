@@ -1,10 +1,7 @@
 using System;
 using IXTEREN.Acesso.BLL;
-using IXTEREN.Acesso.DAL;
 using IXTEREN.Acesso.DML;
-using IXTEREN.Dados;
 using IXTEREN.Util.Tipos;
-using MySqlConnector;
 using static IXTEREN.Acesso.DML.TiposAcesso;
 
 namespace IXTEREN.Acesso.Tests
@@ -31,26 +28,6 @@ namespace IXTEREN.Acesso.Tests
             return new BoUsuario(produto).IncluirUsuario(login, SenhaValida.ToSecureString(), "Usuario " + login, cpf,
                 new DateTime(1990, 5, 1), tipo, PerfilUsuario.Operador, grupos ?? new GruposUsuario(), TipoAcessoUsuario.Interno,
                 email, codigoAlcada, false, false, "EXT" + login, false, "ADMIN", origens ?? new OrigemUsuario(), false, autenticaMFA);
-        }
-
-        /// <summary>
-        /// The origin register (head offices, promoters, stores) belongs to the products; the
-        /// library only reads it, so tests write their origins straight into the table.
-        /// </summary>
-        public static OrigemUsuario IncluirOrigem(TipoProduto produto, TipoOrigem tipo, int codigo, string descricao, bool ativa = true)
-        {
-            var dados = (IDadosParaLogin)FactoryDados.CreateDALDados(new DispatcherUsuario(produto).NomeUDLSistema);
-            using var conexao = new MySqlConnection(dados.StringConexao());
-            conexao.Open();
-            using var cmd = new MySqlCommand("INSERT INTO ORIGEM (ORTPORG, ORCODORG, ORDESCRICAO, ORATIVO) VALUES (@tipo, @codigo, @descricao, @ativo)", conexao);
-            cmd.Parameters.AddWithValue("@tipo", ConverterTipoOrigem(tipo));
-            cmd.Parameters.AddWithValue("@codigo", codigo);
-            cmd.Parameters.AddWithValue("@descricao", descricao);
-            cmd.Parameters.AddWithValue("@ativo", ativa ? "S" : "N");
-            cmd.ExecuteNonQuery();
-            var origens = new OrigemUsuario();
-            origens.Origens.Add(new Origem(codigo.ToString(), descricao, tipo));
-            return origens;
         }
     }
 }
