@@ -99,6 +99,23 @@ namespace IXTEREN.Acesso.Tests
             Assert.Equal(new[] { outro.NomeSistema }, bo.ConsultarRotinasGrupoUsuario(a).Select(r => r.NomeSistema));
         }
 
+        // The routines of a group are replaced in one transaction: a failing insert leaves the earlier ones.
+        [Fact]
+        public void IncluirRotinasDesfazTudoQuandoUmaFalha()
+        {
+            var bo = new BoGrupoUsuario(Produto);
+            var grupo = bo.IncluirGrupoUsuario(Dados.NovoLogin(), TipoAcessoUsuario.Interno, false, 0);
+            var sistema = Dados.NovoLogin();
+            bo.IncluirRotinaGrupoUsuario(grupo, new Rotinas { new Rotina { NomeSistema = sistema, NomeRotina = "Antiga" } });
+
+            Assert.ThrowsAny<System.Exception>(() => bo.IncluirRotinaGrupoUsuario(grupo, new Rotinas
+            {
+                new Rotina { NomeSistema = sistema, NomeRotina = "Nova" },
+                new Rotina { NomeSistema = sistema, NomeRotina = new string('X', 101) }
+            }));
+            Assert.Equal(new[] { "Antiga" }, bo.ConsultarRotinasGrupoUsuario(grupo, sistema).Select(r => r.NomeRotina));
+        }
+
         [Fact]
         public void AlcadasDaEsteira()
         {
