@@ -15,28 +15,17 @@ namespace IXTEREN.Acesso.Tests
         private const TipoProduto Produto = TipoProduto.EmprestimoConsignado;
         private readonly BoUsuario _bo = new BoUsuario(Produto);
 
-        [Fact]
-        public void IncluirEConsultarUsuario()
-        {
-            var login = Dados.NovoLogin();
-            var codigo = Dados.IncluirUsuario(Produto, login);
-
-            var usuario = _bo.ConsultarUsuario_Login(login);
-
-            Assert.True(codigo > 0);
-            Assert.Equal(codigo, usuario.CodigoUsuario);
-            Assert.Equal(Dados.SenhaValida, usuario.Senha);
-        }
-
         // Job 1: each lookup finds the user it was made for.
         [Fact]
-        public void ConsultasDoUsuario()
+        public void IncluirEConsultarUsuario()
         {
             var login = Dados.NovoLogin();
             var cpf = Dados.NovoCpf();
             var email = login.ToLower() + "@teste.com";
             var codigo = Dados.IncluirUsuario(Produto, login, cpf, email: email);
 
+            Assert.True(codigo > 0);
+            Assert.Equal(Dados.SenhaValida, _bo.ConsultarUsuario_Login(login).Senha);
             Assert.Equal(login, _bo.ConsultarUsuario_Codigo(codigo).Login);
             Assert.Equal(codigo, _bo.ConsultarUsuario_CodExt("EXT" + login).CodigoUsuario);
             Assert.Equal(codigo, Assert.Single(_bo.ConsultarUsuario_CPF(cpf)).CodigoUsuario);
