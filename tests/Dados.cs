@@ -16,13 +16,18 @@ namespace IXTEREN.Acesso.Tests
 
         public static string NovoLogin() => "T" + Guid.NewGuid().ToString("N").Substring(0, 12).ToUpper();
 
+        /// <summary>A number no other test uses (origin codes, CPFs).</summary>
+        public static int NovoCodigo() => Random.Shared.Next(100000, 999999);
+
+        public static string NovoCpf() => Random.Shared.NextInt64(10000000000, 99999999999).ToString();
+
         public static int IncluirUsuario(TipoProduto produto, string login, string cpf = "52998224725",
             TipoUsuario tipo = TipoUsuario.Master, GruposUsuario grupos = null, OrigemUsuario origens = null,
-            string email = "usuario@teste.com", bool autenticaMFA = false)
+            string email = "usuario@teste.com", bool autenticaMFA = false, int codigoAlcada = 0)
         {
             return new BoUsuario(produto).IncluirUsuario(login, SenhaValida.ToSecureString(), "Usuario " + login, cpf,
                 new DateTime(1990, 5, 1), tipo, PerfilUsuario.Operador, grupos ?? new GruposUsuario(), TipoAcessoUsuario.Interno,
-                email, 0, false, false, "EXT" + login, false, "ADMIN", origens ?? new OrigemUsuario(), false, autenticaMFA);
+                email, codigoAlcada, false, false, "EXT" + login, false, "ADMIN", origens ?? new OrigemUsuario(), false, autenticaMFA);
         }
     }
 }
