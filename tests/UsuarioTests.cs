@@ -214,14 +214,22 @@ namespace IXTEREN.Acesso.Tests
 
         // Without an active origin the login's origin is not valid.
         [Fact]
-        public void ValidarOrigemAtivaSemOrigemAtiva()
+        public void ValidarOrigemAtivaSoComOrigemAtiva()
         {
-            var origens = new OrigemUsuario();
-            origens.Origens.Add(new Origem("789", "", TipoOrigem.Loja));
-            var login = Dados.NovoLogin();
-            Dados.IncluirUsuario(Produto, login, origens: origens);
+            // The origin register belongs to the products: nothing in the library writes it.
+            var ativa = Random.Shared.Next(100000, 999999);
+            Banco.Executar("BPOACECONSIG", "INSERT INTO ORIGEM (ORTPORG, ORCODORG, ORDESCRICAO, ORATIVO) VALUES ('L', @p0, 'LOJA', 'S'), ('L', @p1, 'LOJA', 'N')", ativa, ativa + 1);
+            string Usuario(int codigoOrigem)
+            {
+                var origens = new OrigemUsuario();
+                origens.Origens.Add(new Origem(codigoOrigem.ToString(), "", TipoOrigem.Loja));
+                var login = Dados.NovoLogin();
+                Dados.IncluirUsuario(Produto, login, origens: origens);
+                return login;
+            }
 
-            Assert.False(_bo.ValidarOrigemAtiva(login));
+            Assert.True(_bo.ValidarOrigemAtiva(Usuario(ativa)));
+            Assert.False(_bo.ValidarOrigemAtiva(Usuario(ativa + 1)));
         }
 
         // Job 3: every change leaves a history row; notes are inserted, read, changed and deleted.
