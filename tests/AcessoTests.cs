@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using IXTEREN.Acesso.BLL;
 using IXTEREN.Acesso.Modelos;
+using IXTEREN.Dados;
 using MySqlConnector;
 using Xunit;
 using static IXTEREN.Acesso.DML.TiposAcesso;
@@ -13,11 +14,7 @@ namespace IXTEREN.Acesso.Tests
     {
         public static object Executar(string banco, string sql, params object[] valores)
         {
-            using var conexao = new MySqlConnection(new MySqlConnectionStringBuilder
-            {
-                Server = IXTEREN.Stubs.Configuracao.DbHost, Port = uint.Parse(IXTEREN.Stubs.Configuracao.DbPort),
-                UserID = IXTEREN.Stubs.Configuracao.DbUser, Password = IXTEREN.Stubs.Configuracao.DbPassword, Database = banco
-            }.ConnectionString);
+            using var conexao = new MySqlConnection(((IDadosParaLogin)FactoryDados.CreateDALDados(banco)).StringConexao());
             conexao.Open();
             using var cmd = new MySqlCommand(sql, conexao);
             for (int i = 0; i < valores.Length; i++)

@@ -38,8 +38,6 @@ namespace IXTEREN.Acesso.Tests
             OrigemUsuario = new OrigemUsuarioDTO { Origens = origem == 0 ? new List<OrigemDTO>() : new List<OrigemDTO> { new OrigemDTO { Codigo = origem.ToString(), Descricao = "Promotora", Tipo = "P" } } }
         };
 
-        private static string NovoCpf() => Random.Shared.NextInt64(10_000_000_000, 99_999_999_999).ToString();
-
         [Fact]
         public async Task IncluirUsuario_SemEmail_ConsultarUsuariosProdutosDevolveOUsuarioDoProduto()
         {
@@ -119,12 +117,12 @@ namespace IXTEREN.Acesso.Tests
         [Fact]
         public async Task ObterUsuarioProdutoCruzado_MesmoCpfEDocumentoDeOrigem_DevolveOUsuarioDoOutroProduto()
         {
-            var cpfMaster = NovoCpf();
+            var cpfMaster = Dados.NovoCpf();
             var master = Dados.NovoLogin();
             var masterCartao = Dados.NovoLogin();
             Dados.IncluirUsuario(Consig, master, cpfMaster);
             Dados.IncluirUsuario(Cartao, masterCartao, cpfMaster);
-            var cpf = NovoCpf();
+            var cpf = Dados.NovoCpf();
             var promotora = Pedido(Dados.NovoLogin(), Consig, cpf, TipoUsuario.Promotora, origem: 101);
             var promotoraCartao = Pedido(Dados.NovoLogin(), Cartao, cpf, TipoUsuario.Promotora, origem: 202);
             await Servico().IncluirUsuario(promotora);
