@@ -93,7 +93,7 @@ namespace IXTEREN.Acesso.Tests
 
             var certo = await bo.EnviarEmailRedefinicaoSenha(bo.CriarModel(login, Cpf, CaixaSmtp.Nascimento, email, "Maria"),
                 "https://acesso.exemplo", "https://portal.exemplo/volta", CaixaSmtp.Template, null);
-            var (_, html) = CaixaSmtp.Recebida(email);
+            var (assunto, html) = CaixaSmtp.Recebida(email);
             var cpfErrado = await bo.EnviarEmailRedefinicaoSenha(bo.CriarModel(login, "11144477735", CaixaSmtp.Nascimento, email, "Maria"),
                 "https://acesso.exemplo", "https://portal.exemplo/volta", CaixaSmtp.Template, null);
             var desconhecido = await bo.EnviarEmailRedefinicaoSenha(bo.CriarModel(Dados.NovoLogin(), Cpf, CaixaSmtp.Nascimento, email, "Maria"),
@@ -101,6 +101,7 @@ namespace IXTEREN.Acesso.Tests
 
             Assert.True(certo.Sucesso, certo.Mensagem);
             Assert.StartsWith("https://portal.exemplo/volta?body=", certo.Url);
+            Assert.Equal("Redefinição de senha", assunto);
             Assert.Equal(string.Empty, bo.ValidarToken(CaixaSmtp.TokenDoLink(html)).Item1);
             Assert.False(cpfErrado.Sucesso);
             Assert.Contains("O cpf digitado é diferente do cadastrado para o usuário", cpfErrado.Mensagem);

@@ -4,6 +4,9 @@ using System.Linq;
 using IXTEREN.Acesso.BLL;
 using IXTEREN.Padrao.Exceptions;
 using IXTEREN.Padrao.Log;
+using NLog;
+using NLog.Config;
+using NLog.Targets;
 using Xunit;
 using static IXTEREN.Acesso.DML.TiposAcesso;
 
@@ -83,6 +86,31 @@ namespace IXTEREN.Acesso.Tests
             Assert.Contains("Database=BPOACESSO", alvo.ConnectionString.ToString());
             Assert.Equal(CommandType.StoredProcedure, alvo.CommandType);
             Assert.Equal("IXTEREN_SP_LOGAPIEXT_REQUEST_ATUALIZAR_V2", alvo.CommandText.ToString().Trim('\''));
+
+            // The caller's part: provider and one parameter per procedure parameter, by name.
+            alvo.DBProvider = "MySqlConnector.MySqlConnection, MySqlConnector";
+            foreach (var campo in new[] { "idreq", "nrprop", "endpoint", "method", "login", "body" })
+            {
+                alvo.Parameters.Add(new DatabaseParameterInfo("p_" + campo, "${event-properties:item=" + campo + "}"));
+            }
+            alvo.Parameters.Add(new DatabaseParameterInfo("p_data", "${date:format=yyyy-MM-dd HH\\:mm\\:ss}"));
+            var configuracao = new LoggingConfiguration();
+            configuracao.AddRuleForAllLevels(alvo);
+            LogManager.ThrowExceptions = true;
+            var logger = new LogFactory(configuracao).GetLogger("logApi");
+
+            var central = new BoLogAPI(TipoProduto.NaoDefinido); // the target always writes BPOACESSO
+            var id = central.GerarIDRequest();
+            var evento = new LogEventInfo(NLog.LogLevel.Info, "logApi", "requisicao");
+            evento.Properties["idreq"] = id;
+            evento.Properties["nrprop"] = NovaProposta();
+            evento.Properties["endpoint"] = "/api/nlog";
+            evento.Properties["method"] = "POST";
+            evento.Properties["login"] = "ADMIN";
+            evento.Properties["body"] = "{\"nlog\":1}";
+            logger.Log(evento);
+
+            Assert.Equal("{\"nlog\":1}", central.ConsultarLogApiExternaRequest(id));
         }
 
         [Fact]

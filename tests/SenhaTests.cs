@@ -38,6 +38,18 @@ namespace IXTEREN.Acesso.Tests
             Assert.Contains("últimas 2", erro.Message);
             bo.AlterarSenha(login, "Terceira@Senha1".ToSecureString(), "127.0.0.1");
             Assert.Equal("Terceira@Senha1", bo.ConsultarUsuario_Login(login).Senha);
+            var usuario = bo.ConsultarUsuario_Login(login);
+            erro = Assert.Throws<MsgWarningException>(() => bo.AlterarUsuario(usuario.CodigoUsuario, login, "Segunda@Senha1".ToSecureString(),
+                usuario.NomeUsuario, usuario.DataNascimento, usuario.TipoUsuario, usuario.PerfilUsuario, new GruposUsuario(), usuario.TipoAcessoUsuario,
+                usuario.Email, 0, false, false, "", false, "ADMIN", new OrigemUsuario(), false, "127.0.0.1"));
+            Assert.Contains("últimas 2", erro.Message);
+            Assert.Equal("Terceira@Senha1", bo.ConsultarUsuario_Login(login).Senha);
+
+            // An unset history setting is stored as null and read back as null, so no history rule is listed.
+            parametros.Atualizar(new ParametrosAcesso { QuantidadeDeTentativasFalhas = 6 });
+            var semHistorico = parametros.Consultar();
+            Assert.Null(semHistorico.QuantidadeDeSenhasAnterioresAValidar);
+            Assert.DoesNotContain(PasswordService.GetPasswordRules(semHistorico), regra => regra.Contains("últimas"));
         }
     }
 }

@@ -275,7 +275,7 @@ namespace IXTEREN.Acesso.BLL
 
             if (!string.IsNullOrWhiteSpace(senha))
             {
-                EnsureSenhaValida(pSenha, usuario);
+                EnsureSenhaValida(pSenha, ConsultarUsuario_Codigo(pCodigoUsuario));
             }
 
             try

@@ -65,7 +65,7 @@ namespace IXTEREN.Acesso.DAL
                 resultado.QuantidadeDeTentativasFalhas = dr.FieldToInt("PAQTDACEINV");
 
             if (dr.ExisteCampo("PAVALIDAULTIMASNSENHAS"))
-                resultado.QuantidadeDeSenhasAnterioresAValidar = dr.FieldToInt("PAVALIDAULTIMASNSENHAS");
+                resultado.QuantidadeDeSenhasAnterioresAValidar = dr["PAVALIDAULTIMASNSENHAS"] == System.DBNull.Value ? (int?)null : dr.FieldToInt("PAVALIDAULTIMASNSENHAS");
 
             return resultado;
         }

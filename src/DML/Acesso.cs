@@ -70,7 +70,7 @@ namespace IXTEREN.Acesso.DML
         /// <summary>
         /// True for a reset (forgotten password), false for the first definition.
         /// </summary>
-        public bool Esqueceu { get; set; }
+        public bool Esqueceu { get; set; } = true;
     }
 
     /// <summary>
