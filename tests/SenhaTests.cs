@@ -37,8 +37,8 @@ namespace IXTEREN.Acesso.Tests
             var erro = Assert.Throws<MsgWarningException>(() => bo.AlterarSenha(login, Dados.SenhaValida.ToSecureString(), "127.0.0.1"));
             Assert.Contains("últimas 2", erro.Message);
             bo.AlterarSenha(login, "Terceira@Senha1".ToSecureString(), "127.0.0.1");
-            Assert.Equal("Terceira@Senha1", bo.ConsultarUsuario_Login(login).Senha);
             var usuario = bo.ConsultarUsuario_Login(login);
+            Assert.Equal("Terceira@Senha1", usuario.Senha);
             erro = Assert.Throws<MsgWarningException>(() => bo.AlterarUsuario(usuario.CodigoUsuario, login, "Segunda@Senha1".ToSecureString(),
                 usuario.NomeUsuario, usuario.DataNascimento, usuario.TipoUsuario, usuario.PerfilUsuario, new GruposUsuario(), usuario.TipoAcessoUsuario,
                 usuario.Email, 0, false, false, "", false, "ADMIN", new OrigemUsuario(), false, "127.0.0.1"));
