@@ -43,15 +43,29 @@ namespace IXTEREN.Acesso.Tests
         /// <summary>The token of the password link in the message's HTML.</summary>
         public static string TokenDoLink(string html) => Regex.Match(html, @"reset-password\?token=([^&""]+)").Groups[1].Value;
 
+        /// <summary>The signed content of a password token.</summary>
+        public static string Conteudo(string token)
+        {
+            var layout = new Token.LayoutToken();
+            Assert.True(Token.Token.ValidarToken(token, ref layout, false));
+            return layout.Mensagem;
+        }
+
         /// <summary>The same token as if made that long ago.</summary>
         public static string Envelhecido(string token, TimeSpan idade)
         {
-            var partes = Encoding.UTF8.GetString(Convert.FromBase64String(token)).Split('|');
+            var partes = Conteudo(token).Split('|');
             partes[4] = (DateTime.UtcNow - idade).Ticks.ToString();
-            return Convert.ToBase64String(Encoding.UTF8.GetBytes(string.Join("|", partes)));
+            var assinado = new Token.Token(partes[0], string.Join("|", partes), string.Empty);
+            Assert.True(assinado.GerarToken());
+            return assinado.TokenBase64;
         }
+
+        /// <summary>The same content in Base64 with no signature, as anyone could build it.</summary>
+        public static string SemAssinatura(string token) => Convert.ToBase64String(Encoding.UTF8.GetBytes(Conteudo(token)));
     }
 
+    [Collection(nameof(Funcionalidades))]
     public class EmailSenhaTests
     {
         private const string Cpf = "52998224725";
@@ -80,7 +94,7 @@ namespace IXTEREN.Acesso.Tests
             Assert.Contains("Olá, Maria.", html);
             Assert.Contains($"<strong>{login}</strong>", html);
             Assert.Contains("<img src=\"https://acesso.exemplo/logo.png\"", html);
-            Assert.Contains("&callbackUrl=https://portal.exemplo/volta", html);
+            Assert.Contains("&callbackUrl=https%3A%2F%2Fportal.exemplo%2Fvolta", html);
             Assert.Equal(string.Empty, bo.ValidarToken(CaixaSmtp.TokenDoLink(html)).Item1);
         }
 
@@ -90,6 +104,8 @@ namespace IXTEREN.Acesso.Tests
             CaixaSmtp.Preparar();
             var (login, email) = NovoUsuario();
             var bo = new BoUsuario(CaixaSmtp.Produto);
+            var memoria = new NLog.Targets.MemoryTarget("url") { Layout = "${message}" };
+            NLog.Config.SimpleConfigurator.ConfigureForTargetLogging(memoria, NLog.LogLevel.Debug);
 
             var certo = await bo.EnviarEmailRedefinicaoSenha(bo.CriarModel(login, Cpf, CaixaSmtp.Nascimento, email, "Maria"),
                 "https://acesso.exemplo", "https://portal.exemplo/volta", CaixaSmtp.Template, null);
@@ -103,6 +119,7 @@ namespace IXTEREN.Acesso.Tests
             Assert.StartsWith("https://portal.exemplo/volta?body=", certo.Url);
             Assert.Equal("Redefinição de senha", assunto);
             Assert.Equal(string.Empty, bo.ValidarToken(CaixaSmtp.TokenDoLink(html)).Item1);
+            Assert.Contains(memoria.Logs, l => l.Contains(login) && l.EndsWith("https://acesso.exemplo/Account/reset-password?token=secret-token\""));
             Assert.False(cpfErrado.Sucesso);
             Assert.Contains("O cpf digitado é diferente do cadastrado para o usuário", cpfErrado.Mensagem);
             Assert.Equal("Usuário não localizado", desconhecido.Mensagem);
@@ -136,6 +153,7 @@ namespace IXTEREN.Acesso.Tests
             Assert.Equal("Cpf inválido", Validar(CaixaSmtp.Nascimento, "11144477735", email));
             Assert.Equal("E-mail inválido", Validar(CaixaSmtp.Nascimento, Cpf, "outro@teste.com"));
             Assert.Equal("Token inválido", bo.ValidarToken("não é um token").Item1);
+            Assert.Equal(("Token inválido", null), bo.ValidarToken(CaixaSmtp.SemAssinatura(token)));
         }
 
         [Fact]

@@ -8,7 +8,7 @@ using static IXTEREN.Acesso.DML.TiposAcesso;
 
 namespace IXTEREN.Acesso.Tests
 {
-    /// <summary>Funcionalidades switches are static: tests that change one run alone.</summary>
+    /// <summary>Funcionalidades switches and NLog's configuration are static: tests that change one run alone.</summary>
     [CollectionDefinition(nameof(Funcionalidades), DisableParallelization = true)]
     public class FuncionalidadesCollection { }
 
@@ -75,11 +75,12 @@ namespace IXTEREN.Acesso.Tests
         [Theory]
         [InlineData(12)]
         [InlineData(15)]
-        public void Generate_CriaSenhaQuePassaNasRegras(int tamanho)
+        [InlineData(null)]
+        public void Generate_CriaSenhaQuePassaNasRegras(int? tamanho)
         {
             var senha = PasswordService.Generate(tamanho);
 
-            Assert.Equal(tamanho, senha.Length);
+            Assert.Equal(tamanho ?? 12, senha.Length);
             Assert.True(Valida(senha, out var erros), string.Join(" ", erros));
             Assert.True(PasswordService.IsQuicklyValid(senha));
         }

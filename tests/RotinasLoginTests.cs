@@ -178,6 +178,7 @@ namespace IXTEREN.Acesso.Tests
             Assert.DoesNotContain("ixteren_sid", bo.GeraUrlRedirecionamentoComToken(login, ProdutoIXTEREN.Consignado, sid, null));
             Assert.DoesNotContain("ixteren_sid", bo.GeraUrlRedirecionamentoComToken(login, ProdutoIXTEREN.Consignado, Guid.Empty, 3));
             Assert.DoesNotContain("ixteren_sid", bo.GeraUrlRedirecionamentoComToken(login, ProdutoIXTEREN.Consignado));
+            Assert.Equal(string.Empty, new BoLogin(TipoProduto.EmprestimoConsignado).GeraUrlRedirecionamentoComToken(login, ProdutoIXTEREN.Consignado));
             Assert.StartsWith("https://menu.exemplo?tokentp=bpotoken&token=", bo.GeraUrlRedirecionamentoComToken(login, ProdutoIXTEREN.Menu));
             Assert.StartsWith("https://cmss.exemplo?tokentp=bpotoken&token=", bo.GeraUrlRedirecionamentoComToken(login, ProdutoIXTEREN.Comissoes));
             Assert.Equal(string.Empty, bo.GeraUrlRedirecionamentoComToken(login, ProdutoIXTEREN.Cartao));

@@ -178,7 +178,9 @@ namespace IXTEREN.Acesso.Tests
             Assert.True(Servico().IsValidTokenResetPassword(token, out var semErro, out var usuario), semErro);
             Assert.Equal(login, usuario.Login);
             Assert.Equal("Token expirado", Validar(CaixaSmtp.Envelhecido(token, TimeSpan.FromHours(3))));
+            Assert.Equal("Token inválido", Validar(CaixaSmtp.SemAssinatura(token)));
             Assert.Equal("Cpf inválido", Validar(bo.GerarTokenEsqueciMinhaSenha(new DateTime(1990, 5, 1), login, "52998224726", email)));
+            Assert.Equal("Cpf inválido", Validar(bo.GerarTokenEsqueciMinhaSenha(new DateTime(1990, 5, 1), login, "11144477735", email)));
             Assert.Equal("E-mail inválido", Validar(bo.GerarTokenEsqueciMinhaSenha(new DateTime(1990, 5, 1), login, "52998224725", "outro@teste.com")));
             Assert.Equal("Login não encontrado", Validar(bo.GerarTokenEsqueciMinhaSenha(new DateTime(1990, 5, 1), Dados.NovoLogin(), "52998224725", email)));
         }

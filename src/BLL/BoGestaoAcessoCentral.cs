@@ -86,7 +86,7 @@ namespace IXTEREN.Acesso.BLL
                     "Informe ao menos um produto para o usuário.");
 
             if (usuario.Produtos.Count(x => x.Principal) != 1)
-                usuario.Produtos.First().Principal = true;
+                usuario.Produtos.ForEach(x => x.Principal = x == usuario.Produtos.First());
         }
 
         private static string CriptografarSenha(SecureString senha)

@@ -114,6 +114,7 @@ namespace IXTEREN.Acesso.BLL
         {
             var urlProduto = string.Empty;
 
+            if (_configAmbiente != null)
             switch (produtoIXTEREN)
             {
                 case ProdutoIXTEREN.Cartao:
@@ -215,7 +216,7 @@ namespace IXTEREN.Acesso.BLL
         [Obsolete("Utilizar GetUrlRedirecionamentoLoginAcesso passando o ProdutoIxteren")]
         public static string GetUrlRedirecionamentoAcesso(string urlAcesso, string urlOrigem)
         {
-            return urlAcesso.TrimEnd('/') + "//Account/Login?ReturnUrl=" +
+            return urlAcesso.TrimEnd('/') + "/Account/Login?ReturnUrl=" +
                    HttpUtility.UrlEncode(HttpUtility.UrlDecode(urlOrigem));
         }
 

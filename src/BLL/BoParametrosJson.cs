@@ -73,7 +73,7 @@ namespace IXTEREN.Acesso.BLL
                 }
             }
 
-            var base64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(pJson));
+            var base64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(jsonObj)));
 
             var dispatcher = new DispatcherParametrosJson(_tipoAcessoProduto);
 

@@ -201,7 +201,7 @@ namespace IXTEREN.Acesso.BLL
         {
             string token = GerarTokenEsqueciMinhaSenha(dataNascimento, login, cpf, email);
             var baseUrl = pBaseUrl.TrimEnd('/');
-            var url = $"{baseUrl}/Account/reset-password?token={Uri.EscapeDataString(token)}&callbackUrl={pCallbackUrl}";
+            var url = $"{baseUrl}/Account/reset-password?token={Uri.EscapeDataString(token)}&callbackUrl={Uri.EscapeDataString(pCallbackUrl ?? string.Empty)}";
             DefineSenhaModel cae = new DefineSenhaModel()
             {
                 Cpf = cpf,
@@ -482,7 +482,9 @@ namespace IXTEREN.Acesso.BLL
             long ticks = new DateTimeOffset(dataNascimento.Date.ToUniversalTime()).UtcTicks;
             long now = new DateTimeOffset(DateTime.Now.ToUniversalTime()).UtcTicks; ;
             string content = $"{login}|{ticks}|{cpf.Trim().OnlyNumber()}|{email}|{now}";
-            return Convert.ToBase64String(Encoding.UTF8.GetBytes(content));
+            // O conteúdo vai assinado pelo token IXTEREN, que ValidarToken confere antes de lê-lo.
+            var token = new Token.Token(login, content, string.Empty);
+            return token.GerarToken() ? token.TokenBase64 : null;
 
         }
 
@@ -528,8 +530,10 @@ namespace IXTEREN.Acesso.BLL
             try
             {
                 token = WebUtility.UrlDecode(token);
-                var tokenBytes = Convert.FromBase64String(token);
-                var tokenValues = System.Text.Encoding.UTF8.GetString(tokenBytes).Split('|');
+                var layoutToken = new LayoutToken();
+                if (!Token.Token.ValidarToken(token, ref layoutToken, false))
+                    return ("Token inválido", null);
+                var tokenValues = layoutToken.Mensagem.Split('|');
 
                 var login = tokenValues[0];
                 if (string.IsNullOrEmpty(login))
@@ -807,7 +811,7 @@ namespace IXTEREN.Acesso.BLL
 
             var url = urlBuilder.ToString();
 
-            _logger.Debug("URL de recuperação gerada para o usuário {Usu} : {URL}", usuario.Login, url.Replace(token, "secret-token").ToString());
+            _logger.Debug("URL de recuperação gerada para o usuário {Usu} : {URL}", usuario.Login, url.Replace(encodedToken, "secret-token").ToString());
 
             return url;
         }

@@ -113,12 +113,11 @@ namespace IXTEREN.Acesso.DAL
         /// </summary>
         public int IncluirGrupoUsuario(string pNomeGrupo, TiposAcesso.TipoAcessoUsuario pTipoAcesso, bool pAuditoria, TiposAcesso.TipoUsuario pTipoUsuario, string pHoraInicial, string pHoraFinal, int pCodMat)
         {
-            // The new group code is read from the last slot, which holds pCodMat on input, so the
-            // procedure must overwrite that position with the code; the 0 before it is another
-            // slot the procedure fills.
+            // The new group code is read from the slot before the last, the 0 that the procedure
+            // fills; the last slot holds pCodMat.
             object[] outputs = new object[] { pNomeGrupo, TiposAcesso.ConverterTipoAcessoUsuario(pTipoAcesso), pAuditoria, pTipoUsuario, pHoraInicial, pHoraFinal, 0, pCodMat };
             AcessoTabelasJD.ExecutarRequisicao(PROC_GRUPO_USUARIO_INCLUIR, ref outputs);
-            return Convert.ToInt32(outputs[outputs.Length - 1]);
+            return Convert.ToInt32(outputs[outputs.Length - 2]);
         }
 
         public void AlterarGrupoUsuario(int pCodigoGrupo, string pNomeGrupo, TiposAcesso.TipoAcessoUsuario pTipoAcesso, bool pAuditoria, TiposAcesso.TipoUsuario pTipoUsuario, string pUsuCad, string pIPlogado, string pHoraInicial, string pHoraFinal, int pCodMat, string pStatus)

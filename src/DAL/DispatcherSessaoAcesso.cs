@@ -215,9 +215,7 @@ namespace IXTEREN.Acesso.DAL
 
 		private static Guid ParseGuid(object value)
 		{
-			return Guid.TryParse(Convert.ToString(value), out var guid)
-					? guid
-					: Guid.Empty;
+			return Guid.Parse(Convert.ToString(value));
 		}
 
 		private static int ConvertToInt(object value)

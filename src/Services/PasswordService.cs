@@ -48,11 +48,11 @@ namespace IXTEREN.Acesso.Services
                 errors.Add($"A senha deve ter no mínimo {C_PASS_MIN_LENGTH} caracteres.");
             if (password.Length > C_PASS_MAX_LENGTH)
                 errors.Add($"A senha deve ter no máximo {C_PASS_MAX_LENGTH} caracteres.");
-            if (!Regex.IsMatch(password.ToPlainString(), C_PASS_CHAR_UPPERCASE))
+            if (Funcionalidades.PossuiPoliticaSenhaForte && !Regex.IsMatch(password.ToPlainString(), C_PASS_CHAR_UPPERCASE))
                 errors.Add("A senha deve conter pelo menos uma letra maiúscula.");
-            if (!Regex.IsMatch(password.ToPlainString(), C_PASS_CHAR_DIGIT))
+            if (Funcionalidades.PossuiPoliticaSenhaForte && !Regex.IsMatch(password.ToPlainString(), C_PASS_CHAR_DIGIT))
                 errors.Add("A senha deve conter pelo menos um número.");
-            if (!Regex.IsMatch(password.ToPlainString(), C_PASS_CHAR_SPECIAL))
+            if (Funcionalidades.PossuiPoliticaSenhaForte && !Regex.IsMatch(password.ToPlainString(), C_PASS_CHAR_SPECIAL))
                 errors.Add("A senha deve conter pelo menos um caractere especial.");
 
             if (ViolaPoliticaDeSenhaHistorica(tipoProduto, parametrosAcesso, loginUsuario, senhaAtual, password))
@@ -115,10 +115,11 @@ namespace IXTEREN.Acesso.Services
         /// <summary>
         /// Gera uma senha aleatória a partir dos caracteres definidos na classe. O tamanho máximo de caracteres é 15.
         /// </summary>
-        /// <param name="length">Tamanho da senha, deve estar entre o tamanho mínimo da política e 15</param>
+        /// <param name="length">Tamanho da senha, deve estar entre o tamanho mínimo da política e 15; sem ele, o tamanho mínimo da política</param>
         /// <returns></returns>
-        public static string Generate(int length = 5)
+        public static string Generate(int? length = null)
         {
+            length ??= C_PASS_MIN_LENGTH;
             if (length < C_PASS_MIN_LENGTH || length > C_PASS_MAX_LENGTH)
             {
                 throw new ArgumentException($"Tamanho da senha deve estar entre {C_PASS_MIN_LENGTH} e {C_PASS_MAX_LENGTH} caracteres.");

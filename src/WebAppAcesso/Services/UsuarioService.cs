@@ -11,6 +11,7 @@ using IXTEREN.Padrao.Exceptions;
 using IXTEREN.Padrao.Interfaces;
 using IXTEREN.Util;
 using IXTEREN.Util.DML;
+using IXTEREN.Util.Helpers;
 using IXTEREN.Util.Tipos;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -436,9 +437,14 @@ public class UsuarioService(ILogger<UsuarioService> logger, IKeyedServiceProvide
         try
         {
             token = WebUtility.UrlDecode(token);
-            byte[] data = Convert.FromBase64String(token);
+            var layoutToken = new IXTEREN.Token.LayoutToken();
+            if (!IXTEREN.Token.Token.ValidarToken(token, ref layoutToken, false))
+            {
+                mensagemValidacao = "Token inválido";
+                return false;
+            }
 
-            string[] param = Encoding.UTF8.GetString(data).Split('|');
+            string[] param = layoutToken.Mensagem.Split('|');
 
             // Login
             var login = param[0];
@@ -468,7 +474,7 @@ public class UsuarioService(ILogger<UsuarioService> logger, IKeyedServiceProvide
 
             // Cpf do Usuario
             var cpf = param[2];
-            if (string.IsNullOrEmpty(cpf) || !CpfCNPJ.ValidaCpfCNPJ(CpfCNPJ.TipoCPFCNPJ.CPF, Convert.ToDouble(cpf)))
+            if (string.IsNullOrEmpty(cpf) || !CpfCNPJ.ValidaCpfCNPJ(CpfCNPJ.TipoCPFCNPJ.CPF, Convert.ToDouble(cpf)) || !usuario.CPF.Trim().OnlyNumber().Equals(cpf))
             {
                 mensagemValidacao = "Cpf inválido";
                 return false;
