@@ -27,7 +27,7 @@ namespace IXTEREN.Acesso.BLL
         private readonly IDispatcherCatalogoLogApi _dispatcher;
 
         public BoCatalogoLogApi(TipoProduto produto)
-            : this((IDispatcherCatalogoLogApi)new DispatcherCatalogoLogApi(produto))
+            : this(new DispatcherCatalogoLogApi(produto))
         {
         }
 

@@ -105,13 +105,12 @@ namespace IXTEREN.Acesso.BLL
         /// </summary>
         public DatabaseTarget RetornaConfiguracoesDatabase(string pNomeTarget)
         {
-            DatabaseTarget _objDtLog = new DatabaseTarget(pNomeTarget)
+            return new DatabaseTarget(pNomeTarget)
             {
                 ConnectionString = ((IDadosParaLogin)FactoryDados.CreateDALDados("BPOACESSO")).StringConexao(),
                 CommandType = CommandType.StoredProcedure,
                 CommandText = _dispatcherLogAPI.RetornaConfiguracoesDatabase() //stored
             };
-            return _objDtLog;
         }
         public void AtualizarRegras(IEnumerable<IRegraLogApi> pRegrasLogApi)
         {

@@ -18,15 +18,13 @@ namespace IXTEREN.Acesso.BLL
         public List<IParametroRotina> ListarParametrosRotina(string pNomeRotina)
         {
             var dispatcher = new DispatcherParametrosRotina(_tipoAcessoProduto);
-            var parametrosRotina = dispatcher.ListarParametrosRotina(pNomeRotina);
-            return parametrosRotina;
+            return dispatcher.ListarParametrosRotina(pNomeRotina);
         }
 
         public List<IParametroRotina> ListarParametrosRotinaSeq(int pSeq)
         {
             var dispatcher = new DispatcherParametrosRotina(_tipoAcessoProduto);
-            var parametrosRotina = dispatcher.ListarParametrosRotinaSequence(pSeq);
-            return parametrosRotina;
+            return dispatcher.ListarParametrosRotinaSequence(pSeq);
         }
 
         public ParametrosRotina ConsultarParametrosRotina(string pNomeRotina)

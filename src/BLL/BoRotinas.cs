@@ -26,13 +26,13 @@ namespace IXTEREN.Acesso.BLL
         {
             if (pXML != null)
             {
-                DispatcherRotinas _dispatcherRotinas = new DispatcherRotinas(_tipoAcessoProduto);
+                DispatcherRotinas dispatcherRotinas = new DispatcherRotinas(_tipoAcessoProduto);
                 Rotinas oRotinas = ConverterXMLRotinas(pXML, pNomeSistema);
 
-                _dispatcherRotinas.ExcluirRotinas(pNomeSistema);
+                dispatcherRotinas.ExcluirRotinas(pNomeSistema);
                 foreach (Rotina r in oRotinas)
                 {
-                    _dispatcherRotinas.IncluirRotina(r.NomeSistema, r.NomeRotina, r.DescricaoRotina, r.DescricaoMenu, r.Nivel);
+                    dispatcherRotinas.IncluirRotina(r.NomeSistema, r.NomeRotina, r.DescricaoRotina, r.DescricaoMenu, r.Nivel);
                 }
             }
         }
@@ -46,13 +46,13 @@ namespace IXTEREN.Acesso.BLL
         {
             if (pRotinas != null)
             {
-                DispatcherRotinas _dispatcherRotinas = new DispatcherRotinas(_tipoAcessoProduto);
+                DispatcherRotinas dispatcherRotinas = new DispatcherRotinas(_tipoAcessoProduto);
 
-                _dispatcherRotinas.ExcluirRotinas(pNomeSistema);
+                dispatcherRotinas.ExcluirRotinas(pNomeSistema);
 
                 foreach (IXTEREN.Padrao.DML.Rotina r in pRotinas)
                 {
-                    _dispatcherRotinas.IncluirRotina(r.NomeSistema, r.NomeRotina, r.DescricaoRotina, r.DescricaoMenu, r.Nivel);
+                    dispatcherRotinas.IncluirRotina(r.NomeSistema, r.NomeRotina, r.DescricaoRotina, r.DescricaoMenu, r.Nivel);
                 }
             }
         }
@@ -66,28 +66,28 @@ namespace IXTEREN.Acesso.BLL
         {
             if (pRotinas != null && pRotinas.Count > 0)
             {
-                DispatcherRotinas _dispatcherRotinas = new DispatcherRotinas(_tipoAcessoProduto);
+                DispatcherRotinas dispatcherRotinas = new DispatcherRotinas(_tipoAcessoProduto);
 
                 var item = pRotinas.FirstOrDefault((r => String.IsNullOrEmpty(r.NomeRotina)));
                 string nomeFuncionalidade = item?.DescricaoRotina;
 
                 if (!String.IsNullOrEmpty(nomeFuncionalidade))
                 {
-                    _dispatcherRotinas.ExcluirRotinasFuncionalidades(pNomeSistema, nomeFuncionalidade);
+                    dispatcherRotinas.ExcluirRotinasFuncionalidades(pNomeSistema, nomeFuncionalidade);
                 }
 
                 foreach (IXTEREN.Padrao.DML.Rotina r in pRotinas)
                 {
-                    _dispatcherRotinas.IncluirRotina(r.NomeSistema, r.NomeRotina, r.DescricaoRotina, r.DescricaoMenu, r.Nivel);
+                    dispatcherRotinas.IncluirRotina(r.NomeSistema, r.NomeRotina, r.DescricaoRotina, r.DescricaoMenu, r.Nivel);
                 }
             }
         }
 
         public Rotinas ConsultarRotinasSistema(string pNomeSistema)
         {
-            DispatcherRotinas _dispatcherRotinas = new DispatcherRotinas(_tipoAcessoProduto);
+            DispatcherRotinas dispatcherRotinas = new DispatcherRotinas(_tipoAcessoProduto);
 
-            return _dispatcherRotinas.ConsultarRotinasSistema(pNomeSistema);
+            return dispatcherRotinas.ConsultarRotinasSistema(pNomeSistema);
         }
 
         #region Métodos privados
@@ -132,7 +132,7 @@ namespace IXTEREN.Acesso.BLL
         /// kept child of a node coded "1A" gets "1A2", and its twelfth gets "1AB".
         /// </summary>
         [Obsolete("Método obsoleto. Este será descontinuado em atualizações futuras.")]
-        private static void MontarRotinasComBaseXmlMenuRecursivo(XmlNode no, string codigoPai, string pNomeSistema, ref Rotinas _rotinas, ref int pContador)
+        private static void MontarRotinasComBaseXmlMenuRecursivo(XmlNode no, string codigoPai, string pNomeSistema, ref Rotinas rotinas, ref int pContador)
         {
             string codigoPaiTemp = "";
             string roleSistema = string.Empty;
@@ -175,7 +175,7 @@ namespace IXTEREN.Acesso.BLL
                                         descricaoAcionaMenu = no.ChildNodes[i].Attributes.GetNamedItem("title").InnerText;
                                     }
 
-                                    IncluiRegistroRotinas(_rotinas, new object[] { pNomeSistema, roleSistemaOuRotina[1], no.ChildNodes[i].Attributes.GetNamedItem("title").InnerText, descricaoAcionaMenu, codigoPaiTemp });
+                                    IncluiRegistroRotinas(rotinas, new object[] { pNomeSistema, roleSistemaOuRotina[1], no.ChildNodes[i].Attributes.GetNamedItem("title").InnerText, descricaoAcionaMenu, codigoPaiTemp });
 
                                 }
 
@@ -200,11 +200,11 @@ namespace IXTEREN.Acesso.BLL
                                     descricaoAcionaMenu = no.ChildNodes[i].Attributes.GetNamedItem("title").InnerText;
                                 }
 
-                                IncluiRegistroRotinas(_rotinas, new object[] { pNomeSistema, string.Empty, no.ChildNodes[i].Attributes.GetNamedItem("title").InnerText, pContador.ToString() + "_" + descricaoAcionaMenu, codigoPaiTemp });
+                                IncluiRegistroRotinas(rotinas, new object[] { pNomeSistema, string.Empty, no.ChildNodes[i].Attributes.GetNamedItem("title").InnerText, pContador.ToString() + "_" + descricaoAcionaMenu, codigoPaiTemp });
 
                             }
 
-                            MontarRotinasComBaseXmlMenuRecursivo(no.ChildNodes[i], codigoPaiTemp, pNomeSistema, ref _rotinas, ref pContador);
+                            MontarRotinasComBaseXmlMenuRecursivo(no.ChildNodes[i], codigoPaiTemp, pNomeSistema, ref rotinas, ref pContador);
                         }
 
                     }

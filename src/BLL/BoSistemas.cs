@@ -17,9 +17,9 @@ namespace IXTEREN.Acesso.BLL
 
         public Sistemas ConsultarSistemasDisponiveis()
         {
-            DispatcherSistemas _dispatcherSistemas = new DispatcherSistemas(_tipoAcessoProduto);
+            DispatcherSistemas dispatcherSistemas = new DispatcherSistemas(_tipoAcessoProduto);
 
-            return _dispatcherSistemas.ConsultarSistemasDisponiveis();
+            return dispatcherSistemas.ConsultarSistemasDisponiveis();
         }
     }
 }

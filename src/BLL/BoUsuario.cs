@@ -202,7 +202,7 @@ namespace IXTEREN.Acesso.BLL
             string token = GerarTokenEsqueciMinhaSenha(dataNascimento, login, cpf, email);
             var baseUrl = pBaseUrl.TrimEnd('/');
             var url = $"{baseUrl}/Account/reset-password?token={Uri.EscapeDataString(token)}&callbackUrl={Uri.EscapeDataString(pCallbackUrl ?? string.Empty)}";
-            DefineSenhaModel cae = new DefineSenhaModel()
+            DefineSenhaModel model = new DefineSenhaModel()
             {
                 Cpf = cpf,
                 DataNascimento = dataNascimento,
@@ -211,7 +211,7 @@ namespace IXTEREN.Acesso.BLL
                 Nome = nomeUsuario,
                 Esqueceu = false
             };
-            var msg = await EnviarEmailSenha(cae, HtmlEncoder.Default.Encode(url), pTemplatePath, pImageUrl);
+            var msg = await EnviarEmailSenha(model, HtmlEncoder.Default.Encode(url), pTemplatePath, pImageUrl);
             return (string.IsNullOrEmpty(msg), msg);
         }
 
@@ -463,7 +463,7 @@ namespace IXTEREN.Acesso.BLL
             {
                 sbCriticas.AppendLine("O e-mail informado é diferente do cadastrado");
             }
-            if (Convert.ToDateTime(esqueciMinhaSenha.DataNascimento).Date != usuario.DataNascimento.Date)
+            if (esqueciMinhaSenha.DataNascimento.Date != usuario.DataNascimento.Date)
             {
                 sbCriticas.AppendLine("A data de nascimento informada é diferente da cadastrada");
             }
@@ -811,7 +811,7 @@ namespace IXTEREN.Acesso.BLL
 
             var url = urlBuilder.ToString();
 
-            _logger.Debug("URL de recuperação gerada para o usuário {Usu} : {URL}", usuario.Login, url.Replace(encodedToken, "secret-token").ToString());
+            _logger.Debug("URL de recuperação gerada para o usuário {Usu} : {URL}", usuario.Login, url.Replace(encodedToken, "secret-token"));
 
             return url;
         }
