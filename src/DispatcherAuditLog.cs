@@ -17,8 +17,8 @@ namespace IXTEREN.Acesso
 
         public void RegistrarAuditLog(AuditLog pAuditLog)
         {
-            object[] tuplaUsuario = { pAuditLog.Login, pAuditLog.Sistema, pAuditLog.UrlAcessada, pAuditLog.NRProp, pAuditLog.Ip, pAuditLog.Observacao, pAuditLog.DataHoraLog };
-            AcessoTabelasJD.ExecutarRequisicao(PROC_AUDITLOG_INCLUIR, ref tuplaUsuario);
+            object[] tuplaAuditLog = { pAuditLog.Login, pAuditLog.Sistema, pAuditLog.UrlAcessada, pAuditLog.NRProp, pAuditLog.Ip, pAuditLog.Observacao, pAuditLog.DataHoraLog };
+            AcessoTabelasJD.ExecutarRequisicao(PROC_AUDITLOG_INCLUIR, ref tuplaAuditLog);
         }
     }
 }

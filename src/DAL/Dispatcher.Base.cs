@@ -272,7 +272,7 @@ namespace IXTEREN.Acesso.DAL
 
         public static object TratarValoresNulos(object obj)
         {
-            return (obj ?? (object)DBNull.Value);
+            return (obj ?? DBNull.Value);
         }
 
         public static object[] TratarValoresNulos(object[] objects)

@@ -43,8 +43,6 @@ namespace IXTEREN.Acesso.DAL
 
             if (dsAlcada.Tables.Count > 0 && dsAlcada.Tables[0].Rows.Count > 0)
             {
-                objRetorno = new IXTEREN.Acesso.DML.AlcadaEsteira();
-
                 objRetorno = PreencherDataSetAlcadaEsteira(dsAlcada.Tables[0].Rows[0]);
             }
 

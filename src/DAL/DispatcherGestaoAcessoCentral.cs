@@ -353,7 +353,7 @@ namespace IXTEREN.Acesso.DAL
         /// </summary>
         private static AlcadaEsteira PreencherAlcada(DataRow dr)
         {
-            var alcada = new AlcadaEsteira
+            return new AlcadaEsteira
             {
                 CodigoAlcada = Convert.ToInt32(dr["AECODALC"]),
                 Sequencial = Convert.ToInt32(dr["AENRSEQ"]),
@@ -365,7 +365,6 @@ namespace IXTEREN.Acesso.DAL
                 DataDeCadastro = Convert.ToDateTime(dr["AEDTCAD"]),
                 CodigoUsuarioInclusao = Convert.ToInt32(dr["AEUSUCAD"])
             };
-            return alcada;
         }
         #endregion
     }

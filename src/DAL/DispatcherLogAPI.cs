@@ -152,13 +152,13 @@ namespace IXTEREN.Acesso.DAL
                 pIDRequisicao
             };
 
-            var dt = AcessoTabelasJD.ObterRegistros(PROC_LOGWEBHOOK_CONSULTAR_IDREQ, ref parametros);
+            var ds = AcessoTabelasJD.ObterRegistros(PROC_LOGWEBHOOK_CONSULTAR_IDREQ, ref parametros);
             LogWebHook resultado = null;
             // Assumes the procedure always returns at least one table; a missing table throws
             // instead of returning null.
-            if (dt.Tables[0].Rows.Count > 0)
+            if (ds.Tables[0].Rows.Count > 0)
             {
-                DataRow dr = dt.Tables[0].Rows[0];
+                DataRow dr = ds.Tables[0].Rows[0];
                 resultado = new LogWebHook()
                 {
                     IDRequisicao = Convert.ToInt32(dr["LWIDREQ"]),
@@ -275,12 +275,12 @@ namespace IXTEREN.Acesso.DAL
 
         internal void AlterarNivelRegra(string nomeRegra, int nivel)
         {
-            var parametrosExcluir = new object[]
+            var parametrosAlterar = new object[]
             {
                 nomeRegra,
                 nivel
             };
-            AcessoTabelasJD.ExecutarRequisicao(PROC_PARAMETROS_LOG_ALTERAR_NIVEL, ref parametrosExcluir);
+            AcessoTabelasJD.ExecutarRequisicao(PROC_PARAMETROS_LOG_ALTERAR_NIVEL, ref parametrosAlterar);
         }
 
         /// <summary>
@@ -294,10 +294,10 @@ namespace IXTEREN.Acesso.DAL
                 pId
             };
 
-            var dr = AcessoTabelasJD.ObterRegistros(PROC_LOGAPIEXT_CONSULTAR_REQUEST_ID, ref parametrosFunc);
-            if (dr.Tables[0].Rows.Count > 0)
+            var ds = AcessoTabelasJD.ObterRegistros(PROC_LOGAPIEXT_CONSULTAR_REQUEST_ID, ref parametrosFunc);
+            if (ds.Tables[0].Rows.Count > 0)
             {
-                return Convert.ToString(dr.Tables[0].Rows[0]["LABODY"]);
+                return Convert.ToString(ds.Tables[0].Rows[0]["LABODY"]);
             }
 
             return string.Empty;
@@ -310,10 +310,10 @@ namespace IXTEREN.Acesso.DAL
                 pId
             };
 
-            var dr = AcessoTabelasJD.ObterRegistros(PROC_LOGAPIEXT_CONSULTAR_RESPONSE_ID, ref parametrosFunc);
-            if (dr.Tables[0].Rows.Count > 0)
+            var ds = AcessoTabelasJD.ObterRegistros(PROC_LOGAPIEXT_CONSULTAR_RESPONSE_ID, ref parametrosFunc);
+            if (ds.Tables[0].Rows.Count > 0)
             {
-                return Convert.ToString(dr.Tables[0].Rows[0]["LABODY"]);
+                return Convert.ToString(ds.Tables[0].Rows[0]["LABODY"]);
             }
 
             return string.Empty;
@@ -324,12 +324,12 @@ namespace IXTEREN.Acesso.DAL
         /// </summary>
         internal IRegraLogApi ConsultarRegra(string nomeRegra)
         {
-            var parametrosConsultarTodos = new object[]
+            var parametrosConsultar = new object[]
             {
                 nomeRegra
             };
 
-            var dataSet = AcessoTabelasJD.ObterRegistros(PROC_PARAMETROS_LOG_CONSULTAR, ref parametrosConsultarTodos);
+            var dataSet = AcessoTabelasJD.ObterRegistros(PROC_PARAMETROS_LOG_CONSULTAR, ref parametrosConsultar);
 
             if (dataSet == null || dataSet.Tables == null)
             {
@@ -349,13 +349,11 @@ namespace IXTEREN.Acesso.DAL
         /// </summary>
         internal IRegraLogApi PreencherRegraApi(DataRow dr)
         {
-            var resultado = new RegraLogApi()
+            return new RegraLogApi()
             {
                 Endpoint = dr["API"].ToString(),
                 Nivel = Convert.ToInt32(dr["NIVEL"])
             };
-
-            return resultado;
         }
     }
 }

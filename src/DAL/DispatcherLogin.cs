@@ -39,10 +39,10 @@ namespace IXTEREN.Acesso.DAL
             {
                 pLogin
             };
-            var dt = AcessoTabelasJD.ObterRegistros(PROC_CONSULTAR_TENTATIVAS_LOGIN, ref parametros);
-            if (dt.Tables.Count > 0 && dt.Tables[0].Rows.Count > 0)
+            var ds = AcessoTabelasJD.ObterRegistros(PROC_CONSULTAR_TENTATIVAS_LOGIN, ref parametros);
+            if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
-                tentativas = Convert.ToInt32(dt.Tables[0].Rows[0]["USQTDACEINV"]);
+                tentativas = Convert.ToInt32(ds.Tables[0].Rows[0]["USQTDACEINV"]);
             }
             return tentativas;
         }

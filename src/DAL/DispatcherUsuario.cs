@@ -439,10 +439,10 @@ namespace IXTEREN.Acesso.DAL
                 usu.UltimoAcesso = Convert.ToDateTime(dr["USDTULTACE"]);
 
             if (dr.ExisteCampo("USDTULTALTSENHA") && dr["USDTULTALTSENHA"] != DBNull.Value)
-                usu.UltimaAlteracaoSenha = Convert.ToDateTime(dr["USDTULTALTSENHA"]) as DateTime?;
+                usu.UltimaAlteracaoSenha = Convert.ToDateTime(dr["USDTULTALTSENHA"]);
 
             // Mapping a row issues more queries: one for the user's groups plus one per linked
-            // group, and one for origins at line 430. A list of 50 users with 3 groups each costs
+            // group, and one for origins. A list of 50 users with 3 groups each costs
             // at least 250 extra calls.
             usu.GruposUsuario = ConsultarGruposVinculadosAoUsuario(usu.CodigoUsuario);
 
@@ -567,13 +567,13 @@ namespace IXTEREN.Acesso.DAL
             object[] objParam = new object[] { pUsuario };
 
             DataSet ds = AcessoTabelasJD.ObterRegistros(PROC_USUARIO_GRUPOS_VINCULADOS_CONSULTAR, ref objParam);
-            GruposUsuario usu = new GruposUsuario();
+            GruposUsuario grupos = new GruposUsuario();
 
-            if (!ds.TemRegistros()) return usu;
+            if (!ds.TemRegistros()) return grupos;
 
             // Each linked group code is loaded individually. Codes whose group no longer resolves
             // are dropped, so the result can be shorter than the link rows.
-            usu.AddRange(ds.Tables[0].Rows.Cast<DataRow>()
+            grupos.AddRange(ds.Tables[0].Rows.Cast<DataRow>()
                 .Select(dr => new
                 {
                     dr = dr,
@@ -582,7 +582,7 @@ namespace IXTEREN.Acesso.DAL
                 .Where(a => a.grupo != null)
                 .Select(a => a.grupo));
 
-            return usu;
+            return grupos;
         }
 
         public void IncluirGruposVinculadosAoUsuario(int pUsuario, GruposUsuario pGruposVinculados)
@@ -649,9 +649,9 @@ namespace IXTEREN.Acesso.DAL
             object[] objParam = new object[] { pCodUsuario, pNrSeq };
 
             DataSet ds = AcessoTabelasJD.ObterRegistros(PROC_USUARIO_OBSERVACAO_CONSULTAR, ref objParam);
-            List<UsuarioObservacao> lIst = new List<UsuarioObservacao>();
+            List<UsuarioObservacao> lista = new List<UsuarioObservacao>();
 
-            if (!ds.TemRegistros()) return lIst;
+            if (!ds.TemRegistros()) return lista;
 
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
@@ -666,10 +666,10 @@ namespace IXTEREN.Acesso.DAL
                     UsuarioCadastroObservacao = dr.ExisteCampo("UBUSUCAD") ? dr.FieldToString("UBUSUCAD") : string.Empty,
                     DataCadastroObservacao = dr.ExisteCampo("UBDTCAD") ? dr.FieldToDateTime("UBDTCAD") : DateTime.MinValue 
                 };
-                lIst.Add(usuarioObs);
+                lista.Add(usuarioObs);
             }
 
-            return lIst;
+            return lista;
         }
 
         public void AlterarUsuarioObservacao(Int32 pCodUsuario, int pNrSeq, String pObservacao, TipoSituacao pSituacao, string pUsuarioAlteracaoObs)

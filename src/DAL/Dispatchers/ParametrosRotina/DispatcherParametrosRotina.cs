@@ -98,7 +98,7 @@ namespace IXTEREN.Acesso.DAL.Dispatchers.ParametrosRotina
         /// <param name="pSequence">Sequência dos parâmetros que serão consultados</param>
         public List<IParametroRotina> ListarParametrosRotinaSequence(int pSequence)
         {
-            return ListarParametrosRotina((object)pSequence);
+            return ListarParametrosRotina(pSequence);
         }
 
         #endregion
