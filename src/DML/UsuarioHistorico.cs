@@ -65,8 +65,7 @@ namespace IXTEREN.Acesso.DML
         {
             get
             {
-                string sRetorno = Convert.ToString(this.CodigoUsuario).PadLeft(4, '0') + " - " + this.NomeUsuario;
-                return sRetorno;
+                return Convert.ToString(this.CodigoUsuario).PadLeft(4, '0') + " - " + this.NomeUsuario;
             }
         }
 

@@ -94,7 +94,6 @@ public class UsuarioService(ILogger<UsuarioService> logger, IKeyedServiceProvide
     public IEnumerable<Usuario> ConsultarUsuariosLogin(string pLogin)
     {
         var listUsuario = new List<Usuario>();
-        var produtos = new List<TipoProduto>();
         foreach (var item in SiglaClienteHelper.GetProdutosCliente(Sigla.Cliente))
         {
             var dalUsuario = new DispatcherUsuario(item);
@@ -112,7 +111,6 @@ public class UsuarioService(ILogger<UsuarioService> logger, IKeyedServiceProvide
                 }
 
                 usuario.TipoProduto = item;
-                produtos.Add(item);
                 listUsuario.Add(usuario);
             }
         }
@@ -184,15 +182,15 @@ public class UsuarioService(ILogger<UsuarioService> logger, IKeyedServiceProvide
         var cpfCnpjOrigem = ObterCPFCNPJOrigemUsuario(usuario, origemUsuario, tipoProduto);
 
         _logger.LogDebug("Buscando usuário '{CpfCnpj}' para o tipo de produto {Produto}", usuario.CPF, outroTipoProduto.ToDescription());
-        var usuarioOutraBase = new BoUsuario(outroTipoProduto).ConsultarUsuario_CPF(usuario.CPF);
+        var usuariosOutraBase = new BoUsuario(outroTipoProduto).ConsultarUsuario_CPF(usuario.CPF);
 
-        Usuario usuariosValidos = null;
+        Usuario usuarioValido = null;
 
-        if (usuarioOutraBase != null && usuarioOutraBase.Count(u => u.Ativo) > 0)
+        if (usuariosOutraBase != null && usuariosOutraBase.Count(u => u.Ativo) > 0)
         {
-            _logger.LogDebug("Usuário encontrado para o produto {Produto}: {Login}", outroTipoProduto.ToDescription(), usuarioOutraBase.FirstOrDefault()?.Login);
+            _logger.LogDebug("Usuário encontrado para o produto {Produto}: {Login}", outroTipoProduto.ToDescription(), usuariosOutraBase.FirstOrDefault()?.Login);
 
-            foreach (var item in usuarioOutraBase.Where(u => u.Ativo))
+            foreach (var item in usuariosOutraBase.Where(u => u.Ativo))
             {
                 _logger.LogDebug("Verificando origem do usuário {Login} na outra base {TipoProduto}", item.Login, outroTipoProduto.ToDescription());
                 var boOrigemUsuarioOutroProduto = new BoOrigemUsuario(outroTipoProduto);
@@ -202,14 +200,14 @@ public class UsuarioService(ILogger<UsuarioService> logger, IKeyedServiceProvide
                 if (ValidarCNPJOrigem(cpfCnpjOrigemOutroProduto, cpfCnpjOrigem) == true)
                 {
                     _logger.LogDebug("Usuário {Login} encontrado na outra base com o mesmo CPF/CNPJ: {CpfCnpj}", item.Login, cpfCnpjOrigemOutroProduto);
-                    usuariosValidos = item;
+                    usuarioValido = item;
                 }
             }
         }
 
-        _logger.LogDebug("Usuário encontrado na outra base: {Login}", usuariosValidos?.Login ?? "Nenhum usuário encontrado");
+        _logger.LogDebug("Usuário encontrado na outra base: {Login}", usuarioValido?.Login ?? "Nenhum usuário encontrado");
 
-        return usuariosValidos;
+        return usuarioValido;
     }
 
     private List<string> ObterCPFCNPJOrigemUsuario(Usuario usuario, OrigemUsuario origemUsuario, TipoProduto tipoProduto)
@@ -416,11 +414,11 @@ public class UsuarioService(ILogger<UsuarioService> logger, IKeyedServiceProvide
             var rotinasGrupo = boGrupoUsuario.ConsultarRotinasGrupoUsuario(item.CodigoGrupo);
             if (rotinasGrupo != null && rotinasGrupo.Count > 0)
             {
-                foreach (var _rotina in rotinasGrupo)
+                foreach (var rotina in rotinasGrupo)
                 {
-                    if (!listRotinas.Exists(a => a.NomeRotina == _rotina.NomeRotina && a.NomeSistema == _rotina.NomeSistema))
+                    if (!listRotinas.Exists(a => a.NomeRotina == rotina.NomeRotina && a.NomeSistema == rotina.NomeSistema))
                     {
-                        listRotinas.Add(_rotina);
+                        listRotinas.Add(rotina);
                     }
                 }
             }
