@@ -41,8 +41,8 @@ namespace IXTEREN.Acesso.Tests
         {
             IBoGrupoUsuario bo = new BoGrupoUsuario(Produto);
             var nome = Dados.NovoLogin();
-            var a = ((BoGrupoUsuario)bo).IncluirGrupoUsuario(nome + "A", TipoAcessoUsuario.Interno, true, 7);
-            var b = ((BoGrupoUsuario)bo).IncluirGrupoUsuario(nome + "B", TipoAcessoUsuario.Externo, false, TipoUsuario.Supervisor, "08:00", "18:00", 0);
+            var a = bo.IncluirGrupoUsuario(nome + "A", TipoAcessoUsuario.Interno, true, 7);
+            var b = bo.IncluirGrupoUsuario(nome + "B", TipoAcessoUsuario.Externo, false, TipoUsuario.Supervisor, "08:00", "18:00", 0);
 
             var grupoB = bo.ConsultarGrupoUsuario(b);
             Assert.Equal((nome + "B", TipoAcessoUsuario.Externo, TipoUsuario.Supervisor, "08:00", "18:00", TipoSituacao.Ativo),
@@ -63,7 +63,7 @@ namespace IXTEREN.Acesso.Tests
 
             var login = Dados.NovoLogin();
             Dados.IncluirUsuario(Produto, login, grupos: new GruposUsuario { new GrupoUsuario { CodigoGrupo = b } });
-            var csv = ((BoGrupoUsuario)bo).GetDataSetToCSV(login).Tables[0];
+            var csv = bo.GetDataSetToCSV(login).Tables[0];
             Assert.Equal(b, System.Convert.ToInt32(csv.Rows.Cast<DataRow>().Single()["GUCODGRP"]));
         }
 

@@ -109,10 +109,10 @@ namespace IXTEREN.Acesso.Tests
         {
             bool Ambos(string ambiente)
             {
-                var servico = Servico(ambiente).UsaTwoFactor();
-                Assert.Equal(servico, new MfaBll(Ambiente(ambiente), NullLogger<MfaBll>.Instance).UsaTwoFactor());
-                Assert.Equal(servico, ((IMultiFactorAuthService)Servico(ambiente)).IsMFAFeatureEnabled());
-                return servico;
+                var usaTwoFactor = Servico(ambiente).UsaTwoFactor();
+                Assert.Equal(usaTwoFactor, new MfaBll(Ambiente(ambiente), NullLogger<MfaBll>.Instance).UsaTwoFactor());
+                Assert.Equal(usaTwoFactor, ((IMultiFactorAuthService)Servico(ambiente)).IsMFAFeatureEnabled());
+                return usaTwoFactor;
             }
 
             var antes = Funcionalidades.PossuiMFA;

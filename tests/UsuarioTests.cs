@@ -15,7 +15,7 @@ namespace IXTEREN.Acesso.Tests
         private const TipoProduto Produto = TipoProduto.EmprestimoConsignado;
         private readonly BoUsuario _bo = new BoUsuario(Produto);
 
-        // Job 1: each lookup finds the user it was made for.
+        // Each lookup finds the user it was made for.
         [Fact]
         public void IncluirEConsultarUsuario()
         {
@@ -88,7 +88,7 @@ namespace IXTEREN.Acesso.Tests
                 Assert.Equal(quantidade, _bo.ConsultarUsuariosAtivosDaMesmaPessoa(usuario).Count);
         }
 
-        // Job 2: a user created with a group and an origin, then changed.
+        // A user created with a group and an origin, then changed.
         [Fact]
         public void IncluirEAlterarUsuario()
         {
@@ -232,7 +232,7 @@ namespace IXTEREN.Acesso.Tests
             Assert.False(_bo.ValidarOrigemAtiva(Usuario(ativa + 1)));
         }
 
-        // Job 3: every change leaves a history row; notes are inserted, read, changed and deleted.
+        // Every change leaves a history row; notes are inserted, read, changed and deleted.
         [Fact]
         public void HistoricoEObservacoes()
         {
