@@ -22,7 +22,7 @@ namespace IXTEREN.Acesso.BLL
         public BoLogAPI(TiposAcesso.TipoProduto pTipoAcessoProduto)
         {
             _tipoAcessoProduto = pTipoAcessoProduto;
-            _dispatcherLogAPI = new DispatcherLogAPI(pTipoAcessoProduto); ;
+            _dispatcherLogAPI = new DispatcherLogAPI(pTipoAcessoProduto);
         }
         public void IncluirLogAPI(int pNumeroProposta, string pLoginUsuario, string pXML)
         {
